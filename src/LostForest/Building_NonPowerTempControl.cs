@@ -1,0 +1,147 @@
+/*
+ * Heats or cools the room around the building every rare tick without power, using the
+ * CompNonPowerTempControl cached at spawn. Its props say whether the device is a heater and how
+ * much energy it moves, and its targetTemperature is the goal. After each change the building
+ * writes operatingAtHighPower back to the comp, and the overlay graphics read that flag to decide
+ * whether to animate. Draw adds the heater or cooler overlay on top.
+ */
+using Verse;
+using RimWorld;
+using UnityEngine;
+
+namespace LostForest
+{
+	//自种暖气与空调
+
+	//暖炉-电暖气
+	[StaticConstructorOnStartup]
+	public class Building_NonPowerTempControl : Building
+	{
+		private const float EfficiencyFalloffSpan = 100f;
+
+		private const float EfficiencyLossPerDegreeDifference = 0.0076923077f;
+
+		public static readonly Graphic CoolerOverlay = GraphicDatabase.Get<Graphic_OverlayEntropyReductionCooler>("Things/Special/Overlay_EntropyReductionCooler", ShaderDatabase.Transparent, Vector2.one, Color.white);
+
+		public static readonly Graphic HeaterOverlay = GraphicDatabase.Get<Graphic_OverlayEltguelmHeater>("Things/Special/Overlay_EltguelmHeater", ShaderDatabase.Transparent, Vector2.one, Color.white);
+
+		public CompNonPowerTempControl compNonPowerTempControl;
+
+		public override void SpawnSetup(Map map, bool respawningAfterLoad)
+		{
+			base.SpawnSetup(map, respawningAfterLoad);
+			// Cached once here; TickRare and Draw use it without a null check, so the def must
+			// carry this comp.
+			this.compNonPowerTempControl = base.GetComp<CompNonPowerTempControl>();
+		}
+
+		public override void TickRare()
+		{
+			if (compNonPowerTempControl.Props.IsHeater)
+            {
+				float t = base.AmbientTemperature;
+				float num;
+				// Heater efficiency is 1 below 20 degrees, 0 above 120 and linear between, so an
+				// ambient 70 degrees gives 0.5.
+				if (t < 20f)
+				{
+					num = 1f;
+				}
+				else if (t > 120f)
+				{
+					num = 0f;
+				}
+				else
+				{
+					num = Mathf.InverseLerp(120f, 20f, t);
+				}
+				// With the default 12 energy and efficiency 0.5, this is 12 x 0.5 x 4.1666665 = 25
+				// energy for this rare tick.
+				float num2 = compNonPowerTempControl.Props.energyPerSecond * num * 4.1666665f;
+				float num3 = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, num2, compNonPowerTempControl.targetTemperature);
+				// Any change that is not about zero is applied to the whole room group and marks
+				// the device as working; no change leaves it idle.
+				bool flag = !Mathf.Approximately(num3, 0f);
+				if (flag)
+				{
+					this.GetRoomGroup().Temperature += num3;
+				}
+				compNonPowerTempControl.operatingAtHighPower = flag;
+			}
+			else
+            {
+				bool flag2 = false;
+				float t2 = base.AmbientTemperature;
+				float num4;
+				// Cooler efficiency runs from 1 at 20 degrees or warmer down to about 0.23 at -80
+				// or colder. num4 rises from 0 to 1 and is scaled by 0.7692308 before being
+				// subtracted; at -30 degrees num4 is 0.5 and num5 is about 0.615.
+				if (t2 < -80f)
+				{
+					num4 = 1f;
+				}
+				else if (t2 > 20f)
+				{
+					num4 = 0f;
+				}
+				else
+				{
+					num4 = Mathf.InverseLerp(20f, -80f, t2);
+				}
+				float num5 = 1f - num4 * 0.7692308f;
+				if (num5 < 0f)
+				{
+					num5 = 0f;
+				}
+				float num6 = compNonPowerTempControl.Props.energyPerSecond * num5 * 4.1666665f;
+				float num7 = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, num6, compNonPowerTempControl.targetTemperature);
+				flag2 = !Mathf.Approximately(num7, 0f);
+				if (flag2)
+				{
+					this.GetRoomGroup().Temperature += num7;
+				}
+				compNonPowerTempControl.operatingAtHighPower = flag2;
+			}
+		}
+
+		public override void Draw()
+		{
+			base.Draw();
+			if (compNonPowerTempControl.Props.IsHeater)
+            {
+				Vector3 drawPos = this.DrawPos;
+				// Lifts the overlay 0.01 above the building so it draws on top.
+				drawPos.y += 0.01f;
+				Building_NonPowerTempControl.HeaterOverlay.Draw(drawPos, Rot4.North, this);
+			}
+            else
+            {
+				Vector3 drawPos = this.DrawPos;
+				drawPos.y += 0.01f;
+				Building_NonPowerTempControl.CoolerOverlay.Draw(drawPos, Rot4.North, this);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Def-side settings: a device is a cooler unless IsHeater is set, moves 12 energy per second
+	/// by default, and has a default target of 21 degrees.
+	/// </summary>
+	public class CompProperties_NonPowerTempControl : CompProperties
+	{ 
+		public CompProperties_NonPowerTempControl()
+		{
+			this.compClass = typeof(CompNonPowerTempControl);
+		}
+
+		public bool IsHeater = false;
+
+		public float energyPerSecond = 12f;
+
+		public float defaultTargetTemperature = 21f;
+
+		public float minTargetTemperature = -50f;
+
+		public float maxTargetTemperature = 50f;
+	}
+}
