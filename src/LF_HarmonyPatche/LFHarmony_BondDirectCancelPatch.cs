@@ -13,13 +13,13 @@ namespace LF_HarmonyPatche
 		/// Second guard for code that adds the Bond relation directly without the chance roll. Only
 		/// the instance pawn's def is checked, not otherPawn's.
 		/// </summary>
-		private static bool Prefix(PawnRelationDef def, Pawn otherPawn, Pawn __instance)
+		private static bool Prefix(PawnRelationDef def, Pawn otherPawn, Pawn ___pawn)
 		{
-			bool flag = def == PawnRelationDefOf.Bond && CommonData.NoBondDefs.Any((ThingDef x) => x == __instance.def);
+			bool flag = def == PawnRelationDefOf.Bond && CommonData.NoBondDefs.Any((ThingDef x) => x == ___pawn.def);
 			bool result;
 			if (flag)
 			{
-				Log.Message("Cannot add direct bond relation with " + __instance.Label, false);
+				Log.Message("Cannot add direct bond relation with " + ___pawn.Label, false);
 				result = false;
 			}
 			else

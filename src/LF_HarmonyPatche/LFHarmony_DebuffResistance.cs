@@ -19,7 +19,7 @@ namespace LF_HarmonyPatche
 	{
 		typeof(Hediff),
 		typeof(BodyPartRecord),
-		typeof(DamageInfo),
+		typeof(DamageInfo?),
 		typeof(DamageWorker.DamageResult)
 	})]
 	internal class LFHarmony_DebuffResistance

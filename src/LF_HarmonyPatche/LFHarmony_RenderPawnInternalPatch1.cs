@@ -1,4 +1,4 @@
-using Harmony;
+using HarmonyLib;
 using LostForest;
 using RimWorld;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace LF_HarmonyPatche
     /// signature exactly.
     /// </summary>
     [HarmonyPatch(typeof(PawnRenderer), "RenderPawnInternal",
-       new[] { typeof(Vector3), typeof(float), typeof(bool), typeof(Rot4), typeof(Rot4), typeof(RotDrawMode), typeof(bool), typeof(bool) })]
+       new[] { typeof(Vector3), typeof(float), typeof(bool), typeof(Rot4), typeof(Rot4), typeof(RotDrawMode), typeof(bool), typeof(bool), typeof(bool) })]
     internal class LFHarmony_RenderPawnInternalPatch1
     {
         private static void Prefix(PawnRenderer __instance, ref bool renderBody, ref Vector3 rootLoc, ref float angle, ref bool portrait)

@@ -124,6 +124,40 @@ namespace LostForest
 	}
 
 	/// <summary>
+	/// Holds the target temperature, set from the props when first spawned and saved, and whether the building is
+	/// working now, which the building writes each rare tick.
+	/// </summary>
+	public class CompNonPowerTempControl : ThingComp
+	{
+		public float targetTemperature;
+
+		public bool operatingAtHighPower;
+
+		public CompProperties_NonPowerTempControl Props
+		{
+			get
+			{
+				return (CompProperties_NonPowerTempControl)this.props;
+			}
+		}
+
+		public override void PostSpawnSetup(bool respawningAfterLoad)
+		{
+			base.PostSpawnSetup(respawningAfterLoad);
+			if (!respawningAfterLoad)
+			{
+				this.targetTemperature = this.Props.defaultTargetTemperature;
+			}
+		}
+
+		public override void PostExposeData()
+		{
+			base.PostExposeData();
+			Scribe_Values.Look<float>(ref this.targetTemperature, "targetTemperature", 0f, false);
+		}
+	}
+
+	/// <summary>
 	/// Def-side settings: a device is a cooler unless IsHeater is set, moves 12 energy per second
 	/// by default, and has a default target of 21 degrees.
 	/// </summary>

@@ -180,7 +180,7 @@ namespace LostForest
 				return () =>
 				{
 					Job job = new Job(LFJobDefOf.LFJob_FirstAid, target);
-					pawn.jobs.StartJob(job, JobCondition.InterruptOptional, null, false, true, null, jobTag: JobTag.NoTag);
+					pawn.jobs.StartJob(job, JobCondition.InterruptOptional, null, false, true, null, tag: JobTag.NoTag);
 				};
 			}
 			return null;

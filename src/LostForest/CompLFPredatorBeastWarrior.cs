@@ -9,6 +9,14 @@ using UnityEngine;
 
 namespace LostForest
 {
+    public class CompProperties_LFPredatorBeastWarrior : CompProperties
+    {
+        public CompProperties_LFPredatorBeastWarrior()
+        {
+            compClass = typeof(CompLFPredatorBeastWarrior);
+        }
+    }
+
     /// <summary>
     /// Comment for a beast warrior pawn. When the burst is toggled on, adrenaline severity rises
     /// each rare tick. When it is off, a metabolic-saving hediff builds up instead. The two hediffs

@@ -193,7 +193,7 @@ namespace LostForest
 				}
 			}
 			// Quest_LFGaitOfAncientOne
-			else if (UnityEngine.Random.value < TicksMidLong / (QuestMTBDays_FindOutSurvivor * 60000f))
+			else if (UnityEngine.Random.value < TicksMidLong / (QuestMTBDays_GaitOfAncientOne * 60000f))
 			{
 				IncidentDef def = LFIncidentDefOf.Quest_LFGaitOfAncientOne;
 				IncidentParms parms = new IncidentParms();
