@@ -97,7 +97,7 @@ namespace Verse
 	{
 		public static string ConfigFolderPath = Path.Combine(Path.GetTempPath(), "LostForestHost", "Config");
 
-		public static string CoreFolderPath => Path.Combine(Path.GetDirectoryName(typeof(Def).Assembly.Location), "Core");
+		public static string CoreFolderPath => Path.Combine(Path.GetDirectoryName(new Uri(typeof(Def).Assembly.CodeBase).LocalPath), "Core");
 	}
 
 	public static class GenTypes

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using RimWorld;
+using Verse;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LostForest.Tests
+{
+	/// <summary>
+	/// Starts the host once, as the game would, with the mod loaded from the repository root; each test starts a new game.
+	/// </summary>
+	public static class Host
+	{
+		private static bool loaded;
+
+		public static string RepoRoot
+		{
+			get
+			{
+				string dir = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists(Path.Combine(dir, "LostForest.sln")))
+				{
+					dir = Path.GetDirectoryName(dir);
+				}
+				return dir;
+			}
+		}
+
+		public static void Load()
+		{
+			if (!loaded)
+			{
+				loaded = true;
+				GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "LostForestTests" + Guid.NewGuid().ToString("N"));
+				LoadedModManager.LoadAllActiveMods(new ModContentPack(RepoRoot, "LostForest", typeof(LostForestMod).Assembly));
+			}
+		}
+
+		public static Map NewGame(int mapSize = 30)
+		{
+			Load();
+			Log.Messages.Clear();
+			Log.Warnings.Clear();
+			Log.Errors.Clear();
+			Messages.Recorded.Clear();
+			return Game.StartNew(mapSize).Maps[0];
+		}
+
+		public static Pawn Spawn(PawnKindDef kind, IntVec3 cell, Faction faction = null)
+		{
+			Pawn pawn = PawnGenerator.GeneratePawn(kind, faction);
+			return (Pawn)GenSpawn.Spawn(pawn, cell, Find.CurrentMap);
+		}
+
+		public static Thing Spawn(ThingDef def, IntVec3 cell, Faction faction = null)
+		{
+			Thing thing = ThingMaker.MakeThing(def);
+			thing.SetFactionDirect(faction);
+			return GenSpawn.Spawn(thing, cell, Find.CurrentMap);
+		}
+
+		public static void Tick(int ticks) => Find.TickManager.DoTicks(ticks);
+	}
+}
