@@ -41,12 +41,26 @@ namespace LostForest.Tests
 
 		public static Map NewGame(int mapSize = 30)
 		{
+			NoGame();
+			return Game.StartNew(mapSize).Maps[0];
+		}
+
+		/// <summary>
+		/// Leaves the game, as on the main menu, and clears what the stand-in recorded.
+		/// </summary>
+		public static void NoGame()
+		{
 			Load();
+			Current.Game = null;
 			Log.Messages.Clear();
 			Log.Warnings.Clear();
 			Log.Errors.Clear();
 			Messages.Recorded.Clear();
-			return Game.StartNew(mapSize).Maps[0];
+			UnityEngine.Graphics.Drawn.Clear();
+			UnityEngine.GUI.DrawnTextures.Clear();
+			Widgets.Labels.Clear();
+			Verse.Sound.SoundStarter.Played.Clear();
+			MoteMaker.ThrownTexts.Clear();
 		}
 
 		public static Pawn Spawn(PawnKindDef kind, IntVec3 cell, Faction faction = null)

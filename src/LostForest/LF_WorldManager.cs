@@ -538,7 +538,7 @@ namespace LostForest
 			if ((flag & 1) == 1)
 			{
 				if (!AchieveCheck_JoinLimit())
-					flag &= 0xFE;
+					AchieveState = flag & 0xFE;
 			}
 		}
 
