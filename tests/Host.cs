@@ -76,6 +76,35 @@ namespace LostForest.Tests
 			return GenSpawn.Spawn(thing, cell, Find.CurrentMap);
 		}
 
+		public static Pawn Colonist(IntVec3 cell) => Spawn(DefDatabase<PawnKindDef>.GetNamed("Colonist"), cell, Faction.OfPlayer);
+
+		public static T Injure<T>(Pawn pawn, string hediff, float severity) where T : Hediff
+		{
+			T injury = (T)HediffMaker.MakeHediff(DefDatabase<HediffDef>.GetNamed(hediff), pawn);
+			injury.Severity = severity;
+			pawn.health.AddHediff(injury);
+			return injury;
+		}
+
+		/// <summary>
+		/// Marks the Ancient One's quest as complete, after which a Dragonia may live on the world.
+		/// </summary>
+		public static void AllowDragonia() => Find.World.GetComponent<LF_WorldManager>().QuestStage_GaitOfAncientOne = 200;
+
 		public static void Tick(int ticks) => Find.TickManager.DoTicks(ticks);
+
+		/// <summary>
+		/// Ticks until the pawn has no job, at most the given number of ticks; returns the ticks taken.
+		/// </summary>
+		public static int TickUntilIdle(Pawn pawn, int maxTicks = 5000)
+		{
+			int ticks = 0;
+			while (pawn.CurJob != null && ticks < maxTicks)
+			{
+				Tick(1);
+				ticks++;
+			}
+			return ticks;
+		}
 	}
 }
