@@ -61,6 +61,7 @@ namespace LostForest.Tests
 			Widgets.Labels.Clear();
 			Verse.Sound.SoundStarter.Played.Clear();
 			MoteMaker.ThrownTexts.Clear();
+			Verse.AI.ToilEffects.ProgressBars.Clear();
 		}
 
 		public static Pawn Spawn(PawnKindDef kind, IntVec3 cell, Faction faction = null)

@@ -56,7 +56,7 @@ namespace LostForest
             this.FailOnDespawnedNullOrForbidden(TargetIndex.A);
             this.FailOn(() => !pawn.health.capacities.CapableOf(PawnCapacityDefOf.Talking) ||
                               DrarrComp.castingLanguage == DrarrLanguages.None);
-            AddEndCondition(delegate { return JobCondition.Succeeded; });
+            AddEndCondition(delegate { return JobCondition.Ongoing; });
             AddFinishAction(delegate
             {
             });
