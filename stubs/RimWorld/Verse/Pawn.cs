@@ -122,7 +122,11 @@ namespace Verse
 			base.PostApplyDamage(dinfo, totalDamageDealt);
 		}
 
-		public override void Draw() => drawer.renderer.RenderPawnAt(DrawPos);
+		public override void Draw()
+		{
+			drawer.renderer.RenderPawnAt(DrawPos);
+			AllComps.ForEach(c => c.PostDraw());
+		}
 
 		/// <summary>
 		/// The pawn dies: it leaves the map and its corpse takes its place.
