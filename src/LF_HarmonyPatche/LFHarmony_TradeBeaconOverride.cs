@@ -20,6 +20,7 @@ namespace LF_HarmonyPatche
 				// Writes through the static tradeableCells list shared by beacon lookups.
 				Traverse fieldTradeableCells = Traverse.Create(typeof(Building_OrbitalTradeBeacon)).Field("tradeableCells");
 				List<IntVec3> tradeableCells = (List<IntVec3>)fieldTradeableCells.GetValue();
+				tradeableCells.Clear();
 				
 				Region region = pos.GetRegion(map, RegionType.Set_Passable);
 				RegionTraverser.BreadthFirstTraverse(region, (Region from, Region r) => true, delegate (Region r)
