@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class CreatureHealthTests
+	public class CreatureHealthTests : HostTest
 	{
 		private static Command_Action Burst(Pawn pawn) => pawn.GetGizmos().OfType<Command_Action>().Single(g => g.defaultLabel.StartsWith("txt_Skill_AdrenalineBurst"));
 

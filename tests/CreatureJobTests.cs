@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class CreatureJobTests
+	public class CreatureJobTests : HostTest
 	{
 		private static Faction Enemy => Find.FactionManager.FirstFactionOfRelation(FactionRelationKind.Hostile);
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class DamageTests
+	public class DamageTests : HostTest
 	{
 		private static float Injuries(Pawn pawn) => pawn.health.hediffSet.hediffs.OfType<Hediff_Injury>().Sum(h => h.Severity);
 

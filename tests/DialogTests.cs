@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class DialogTests
+	public class DialogTests : HostTest
 	{
 		private static Texture DrawnAt(float x, float y, float width, float height) => GUI.DrawnTextures.Single(t => t.Key.x == x && t.Key.y == y && t.Key.width == width && t.Key.height == height).Value;
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class FirstAidTests
+	public class FirstAidTests : HostTest
 	{
 		private static Command_Target AidGizmo(Pawn doctor) => doctor.GetGizmos().OfType<Command_Target>().Single();
 

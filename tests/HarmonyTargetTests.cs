@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class HarmonyTargetTests
+	public class HarmonyTargetTests : HostTest
 	{
 		/// <summary>
 		/// Every patch class names a method the stand-in declares, with the argument types it lists, and every

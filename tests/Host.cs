@@ -10,11 +10,29 @@ using Xunit;
 namespace LostForest.Tests
 {
 	/// <summary>
+	/// Test classes start the host in their constructor: Mono may run a type's static initializers as soon as a
+	/// method that names the type is compiled, which must come after the host has loaded the mod.
+	/// </summary>
+	public abstract class HostTest
+	{
+		protected HostTest()
+		{
+			Host.Load();
+		}
+	}
+
+	/// <summary>
 	/// Starts the host once, as the game would, with the mod loaded from the repository root; each test starts a new game.
 	/// </summary>
 	public static class Host
 	{
 		private static bool loaded;
+
+		/// <summary>
+		/// What the log recorded while the host loaded the mod.
+		/// </summary>
+		public static string[] LoadErrors;
+		public static string[] LoadWarnings;
 
 		public static string RepoRoot
 		{
@@ -36,6 +54,8 @@ namespace LostForest.Tests
 				loaded = true;
 				GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "LostForestTests" + Guid.NewGuid().ToString("N"));
 				LoadedModManager.LoadAllActiveMods(new ModContentPack(RepoRoot, "LostForest", typeof(LostForestMod).Assembly));
+				LoadErrors = Log.Errors.ToArray();
+				LoadWarnings = Log.Warnings.ToArray();
 			}
 		}
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class PowerAndTrapTests
+	public class PowerAndTrapTests : HostTest
 	{
 		private static CompPowerBattery Battery(string defName, IntVec3 cell, float pct)
 		{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class QuestTalkTests
+	public class QuestTalkTests : HostTest
 	{
 		[Fact]
 		public void TalkingToAServantDragonWithAQuestOpensItsDialogAndAcceptingStartsTheQuest()

@@ -20,7 +20,7 @@ namespace rjw
 
 namespace LostForest.Tests
 {
-	public class RulePatchTests
+	public class RulePatchTests : HostTest
 	{
 		private static HediffDef Def(string name) => DefDatabase<HediffDef>.GetNamed(name);
 

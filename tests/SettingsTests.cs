@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class SettingsTests
+	public class SettingsTests : HostTest
 	{
 		private static LostForestMod Mod => LoadedModManager.GetMod<LostForestMod>();
 

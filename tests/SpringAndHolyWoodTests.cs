@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class SpringAndHolyWoodTests
+	public class SpringAndHolyWoodTests : HostTest
 	{
 		private static Pawn Muffalo(IntVec3 cell, Faction faction) => Host.Spawn(DefDatabase<PawnKindDef>.GetNamed("Muffalo"), cell, faction);
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class SpringJoyTests
+	public class SpringJoyTests : HostTest
 	{
 		private static JoyGiver Giver(string defName) => DefDatabase<JoyGiverDef>.GetNamed(defName).Worker;
 

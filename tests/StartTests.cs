@@ -7,19 +7,18 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class StartTests
+	public class StartTests : HostTest
 	{
 		[Fact]
 		public void LoadingBindsEveryDefOfAppliesEveryPatchAndLoadsTheStaticGraphics()
 		{
-			Host.Load();
-			Assert.Equal("", string.Join("\n", Log.Errors));
+			Assert.Empty(Host.LoadErrors);
 			var defOfFields = typeof(LostForestMod).Assembly.GetTypes().Where(t => t.IsDefined(typeof(DefOf), false)).SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static)).ToList();
 			Assert.Equal(107, defOfFields.Count);
 			Assert.All(defOfFields, f => Assert.NotNull(f.GetValue(null)));
 			var patched = Harmony.GetAllPatchedMethods().Where(m => Harmony.GetPatchInfo(m).Owners.Contains("LostForest.HarmonyPatch")).ToList();
 			Assert.Equal(29, patched.Count);
-			Assert.DoesNotContain(Log.Warnings, w => w.Contains("failed"));
+			Assert.DoesNotContain(Host.LoadWarnings, w => w.Contains("failed"));
 			Assert.NotNull(CommonTex.stopParty);
 			Assert.NotNull(LoadedModManager.GetMod<LostForestMod>().settings);
 		}

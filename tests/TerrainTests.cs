@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class TerrainTests
+	public class TerrainTests : HostTest
 	{
 		private static TerrainDef T(string name) => DefDatabase<TerrainDef>.GetNamed(name);
 

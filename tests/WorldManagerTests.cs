@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class WorldManagerTests
+	public class WorldManagerTests : HostTest
 	{
 		[Fact]
 		public void FinalizeInitTurnsTheNoticeOnForANewVersionAndRebuildsMissingLimits()

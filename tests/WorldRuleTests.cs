@@ -9,7 +9,7 @@ using Xunit;
 
 namespace LostForest.Tests
 {
-	public class WorldRuleTests
+	public class WorldRuleTests : HostTest
 	{
 		private static LF_WorldManager Manager => Find.World.GetComponent<LF_WorldManager>();
 
