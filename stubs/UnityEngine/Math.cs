@@ -35,7 +35,6 @@ namespace UnityEngine
 
 		public static Vector3 up => new Vector3(0f, 1f, 0f);
 		public static Vector3 one => new Vector3(1f, 1f, 1f);
-		public static Vector3 zero => new Vector3(0f, 0f, 0f);
 
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 
@@ -161,7 +160,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float xMax => x + width;
 		public float yMax => y + height;
 
 		public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";

@@ -217,12 +217,9 @@ namespace RimWorld
 	{
 		private float fuel;
 
-		public float Fuel => fuel;
 		public bool HasFuel => fuel > 0f;
 
 		public void Refuel(float amount) => fuel = Mathf.Min(fuel + amount, ((CompProperties_Refuelable)props).fuelCapacity);
-
-		public void ConsumeFuel(float amount) => fuel = Mathf.Max(0f, fuel - amount);
 	}
 
 	public class CompBreakdownable : ThingComp

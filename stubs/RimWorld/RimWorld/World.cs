@@ -86,8 +86,6 @@ namespace RimWorld.Planet
 				pawns.Add(pawn);
 			}
 		}
-
-		public void RemovePawn(Pawn p) => pawns.Remove(p);
 	}
 
 	public class WorldObject
@@ -124,8 +122,6 @@ namespace RimWorld.Planet
 		public List<Caravan> Caravans => AllWorldObjects.OfType<Caravan>().ToList();
 
 		public void Add(WorldObject o) => AllWorldObjects.Add(o);
-
-		public void Remove(WorldObject o) => AllWorldObjects.Remove(o);
 
 		public bool AnyWorldObjectAt(int tile) => AllWorldObjects.Any(o => o.Tile == tile);
 	}

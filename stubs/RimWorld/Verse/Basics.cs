@@ -216,7 +216,6 @@ namespace Verse
 			rotInt = (byte)(((newRot % 4) + 4) % 4);
 		}
 
-		public int AsInt => rotInt;
 		public static Rot4 North => new Rot4(0);
 		public static Rot4 East => new Rot4(1);
 		public static Rot4 South => new Rot4(2);

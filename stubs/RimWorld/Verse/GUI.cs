@@ -166,8 +166,6 @@ namespace Verse
 			return Windows.Remove(window);
 		}
 
-		public bool IsOpen<T>() => Windows.OfType<T>().Any();
-
 		public void WindowStackOnGUI()
 		{
 			foreach (Window window in Windows.ToList())

@@ -88,8 +88,6 @@ namespace Verse
 		private readonly HashSet<ResearchProjectDef> finished = new HashSet<ResearchProjectDef>();
 
 		public bool IsFinished(ResearchProjectDef proj) => finished.Contains(proj);
-
-		public void FinishProject(ResearchProjectDef proj) => finished.Add(proj);
 	}
 
 	public class Selector

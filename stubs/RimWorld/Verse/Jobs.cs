@@ -146,7 +146,6 @@ namespace Verse.AI
 
 		public Map Map => pawn.Map;
 		public Toil CurToil => curToilIndex >= 0 && curToilIndex < toils.Count ? toils[curToilIndex] : null;
-		public int CurToilIndex => curToilIndex;
 
 		public abstract bool TryMakePreToilReservations(bool errorOnFailed);
 
@@ -633,8 +632,6 @@ namespace Verse.AI
 			reservations.Add(new Reservation { claimant = claimant, job = job, target = target });
 			return true;
 		}
-
-		public bool IsReservedByAnyoneOf(LocalTargetInfo target) => reservations.Any(r => r.target == target);
 
 		public void ReleaseAllClaimedBy(Pawn claimant) => reservations.RemoveAll(r => r.claimant == claimant);
 	}

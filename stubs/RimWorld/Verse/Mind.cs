@@ -84,8 +84,6 @@ namespace RimWorld
 			get => curLevelInt;
 			set => curLevelInt = UnityEngine.Mathf.Clamp(value, 0f, MaxLevel);
 		}
-
-		public float CurLevelPercentage => CurLevel / MaxLevel;
 	}
 
 	public class Need_Food : Need

@@ -116,7 +116,6 @@ namespace Verse
 		}
 
 		public Map Map => mapInt;
-		public Map MapHeld => mapInt;
 		public bool Spawned => mapInt != null;
 		public bool Destroyed => destroyed;
 		public Faction Faction => factionInt;
@@ -448,7 +447,6 @@ namespace Verse
 
 		private DamageDef defInt;
 		private float amountInt;
-		private float armorPenetrationInt;
 		private float angleInt;
 		private Thing instigatorInt;
 		private ThingDef weaponInt;
@@ -458,7 +456,6 @@ namespace Verse
 		{
 			defInt = def;
 			amountInt = amount;
-			armorPenetrationInt = armorPenetration;
 			angleInt = angle;
 			instigatorInt = instigator;
 			weaponInt = weapon;
@@ -467,7 +464,6 @@ namespace Verse
 
 		public DamageDef Def => defInt;
 		public float Amount => amountInt;
-		public float ArmorPenetrationInt => armorPenetrationInt;
 		public float Angle => angleInt;
 		public Thing Instigator => instigatorInt;
 		public ThingDef Weapon => weaponInt;
