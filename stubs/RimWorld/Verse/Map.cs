@@ -235,7 +235,14 @@ namespace Verse
 		/// <summary>
 		/// The spawned pawns and the pawns they carry.
 		/// </summary>
-		public List<Pawn> AllPawns => AllPawnsSpawned.Concat(AllPawnsSpawned.SelectMany(p => p.carryTracker.innerContainer.OfType<Pawn>())).ToList();
+		public List<Pawn> AllPawns
+		{
+			get
+			{
+				List<Pawn> spawned = AllPawnsSpawned;
+				return spawned.Concat(spawned.SelectMany(p => p.carryTracker.innerContainer.OfType<Pawn>())).ToList();
+			}
+		}
 
 		public List<Pawn> SpawnedPawnsInFaction(Faction faction) => AllPawnsSpawned.Where(p => p.Faction == faction).ToList();
 	}
@@ -266,11 +273,7 @@ namespace Verse
 
 		public List<Thing> ThingsOfDef(ThingDef def) => byDef.TryGetValue(def, out List<Thing> list) ? list : new List<Thing>();
 
-		public List<Thing> ThingsInGroup(ThingRequestGroup group)
-		{
-			ThingRequest req = ThingRequest.ForGroup(group);
-			return AllThings.Where(req.Accepts).ToList();
-		}
+		public List<Thing> ThingsInGroup(ThingRequestGroup group) => ThingsMatching(ThingRequest.ForGroup(group));
 
 		public List<Thing> ThingsMatching(ThingRequest req) => req.singleDef != null ? ThingsOfDef(req.singleDef) : AllThings.Where(req.Accepts).ToList();
 
