@@ -1,6 +1,7 @@
 // The start: plays the host's part as the game would. It loads the mod from the repository root, starts a game
 // with one small map, spawns the mod's seven races there for the player, draws the mod's settings window once,
-// runs one in-game day and prints what the log, letters and messages recorded.
+// runs one in-game day, answering the update notice with "OK" when it opens, and prints what the log, letters and
+// messages recorded.
 using System;
 using System.IO;
 using System.Linq;
@@ -36,7 +37,17 @@ namespace Example
 				x += 4;
 			}
 			LoadedModManager.ModHandles.First().DoSettingsWindowContents(new Rect(0f, 0f, 860f, 640f));
-			Find.TickManager.DoTicks(60000);
+			while (Find.TickManager.TicksGame < 60000)
+			{
+				Find.TickManager.DoSingleTick();
+				// A window that pauses the game waits for the player: answer it with its first option, as a click on "OK".
+				if (Find.WindowStack.Windows.LastOrDefault() is Dialog_NodeTree dialog)
+				{
+					Console.WriteLine("== " + dialog.Title + " (tick " + Find.TickManager.TicksGame + "):\n" + dialog.curNode.text);
+					Console.WriteLine("== Clicked: " + dialog.curNode.options[0].text);
+					dialog.curNode.options[0].Activate();
+				}
+			}
 
 			Console.WriteLine("== After one day: " + map.mapPawns.AllPawnsSpawned.Count + " pawns on the map, " + Find.WindowStack.Windows.Count + " windows open");
 			Console.WriteLine("== Log: " + Log.Messages.Count + " messages, " + Log.Warnings.Count + " warnings, " + Log.Errors.Count + " errors");

@@ -62,6 +62,9 @@ namespace LostForest.Tests
 		public static Map NewGame(int mapSize = 30)
 		{
 			NoGame();
+			// The player has answered this version's update notice, so it does not pause the game; its own tests turn it on.
+			LostForestSettings.VersionLabel = DefDatabase<Data.LFUpdateInfo>.AllDefs.Last().MODver;
+			LostForestSettings.UpdateNoticeIsEnabled = false;
 			return Game.StartNew(mapSize).Maps[0];
 		}
 

@@ -58,7 +58,7 @@ namespace LostForest.Tests
 		}
 
 		[Fact]
-		public void TheUpdateNoticeOpensAtTick512AndOkClosesItForThisGame()
+		public void TheUpdateNoticeOpensAtTick512PausesTheGameAndOkClosesItForThisGame()
 		{
 			Host.NewGame();
 			LostForestSettings.UpdateNoticeIsEnabled = true;
@@ -66,9 +66,12 @@ namespace LostForest.Tests
 			Dialog_LFUpdateNote note = TickToNotice();
 			Assert.Contains("LostForest updated to 1.0", note.curNode.text);
 			Assert.Contains("txt_LFUpdateInfo_1_0", note.curNode.text);
+			Host.Tick(100);
+			Assert.Equal(512, Find.TickManager.TicksGame);
 			note.curNode.options[0].Activate();
 			Assert.Empty(Find.WindowStack.Windows);
 			Host.Tick(1024);
+			Assert.Equal(1536, Find.TickManager.TicksGame);
 			Assert.Empty(Find.WindowStack.Windows);
 			Assert.True(LostForestSettings.UpdateNoticeIsEnabled);
 		}

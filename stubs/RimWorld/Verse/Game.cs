@@ -64,8 +64,14 @@ namespace Verse
 		public int TicksGame => ticksGameInt;
 		public int TicksAbs => ticksGameInt + gameStartAbsTick;
 
+		public bool Paused => Find.WindowStack.Windows.Any(w => w.forcePause);
+
 		public void DoSingleTick()
 		{
+			if (Paused)
+			{
+				return;
+			}
 			ticksGameInt++;
 			foreach (Map map in Find.Maps.ToList())
 			{
