@@ -83,7 +83,7 @@ namespace LostForest.Tests
 		}
 
 		[Fact]
-		public void TheHeaterAndCoolerMoveTheRoomTowardTheirTargetAndAnimateOnlyWhileWorking()
+		public void TheHeaterAndCoolerMoveTheRoomTowardTheTargetTheirCommandsSetAndAnimateOnlyWhileWorking()
 		{
 			Map map = Host.NewGame(20);
 			foreach (IntVec3 c in map.AllCells)
@@ -99,11 +99,20 @@ namespace LostForest.Tests
 			Host.Tick(8);
 			heater.Draw();
 			Assert.Equal(new[] { "Overlay_EltguelmHeater_b", "Overlay_EltguelmHeater_a" }, DrawnMaterials().Select(n => n.Split('/').Last()));
-			map.room.Group.Temperature = 70f;
-			heater.compNonPowerTempControl.targetTemperature = 100f;
+			Command_Action lower = (Command_Action)heater.GetGizmos().First();
+			Command_Action raise = (Command_Action)heater.GetGizmos().Last();
+			for (int i = 0; i < 40; i++)
+			{
+				raise.action();
+			}
+			Assert.Equal("txt_LFTargetTemperature(50)", heater.GetInspectString());
+			map.room.Group.Temperature = 45f;
 			Host.Tick(242);
-			Assert.Equal(70f + 25f / 400f, map.room.Group.Temperature, 3);
-			heater.compNonPowerTempControl.targetTemperature = 21f;
+			Assert.Equal(45f + 37.5f / 400f, map.room.Group.Temperature, 3);
+			for (int i = 0; i < 30; i++)
+			{
+				lower.action();
+			}
 			Host.Tick(250);
 			Assert.False(heater.compNonPowerTempControl.operatingAtHighPower);
 			UnityEngine.Graphics.Drawn.Clear();

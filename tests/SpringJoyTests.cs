@@ -96,12 +96,19 @@ namespace LostForest.Tests
 		}
 
 		[Fact]
-		public void AColonistWorksTheWaterVeinDrillUntilItOpensASpring()
+		public void AColonistSentThroughTheDrillsOptionWorksItUntilItOpensASpring()
 		{
 			Map map = Host.NewGame();
-			Thing drill = Host.Spawn(LFDefOf.LF_WaterVeinDrill, new IntVec3(10, 0, 10), Faction.OfPlayer);
+			ThingWithComps drill = (ThingWithComps)Host.Spawn(LFDefOf.LF_WaterVeinDrill, new IntVec3(10, 0, 10), Faction.OfPlayer);
 			Pawn colonist = Host.Colonist(new IntVec3(3, 0, 3));
-			colonist.jobs.StartJob(new Job(LFJobDefOf.LFJob_WaterVeinDrill, drill));
+			Pawn other = Host.Colonist(new IntVec3(14, 0, 14));
+			drill.GetFloatMenuOptions(other).Single().action();
+			FloatMenuOption refused = drill.GetFloatMenuOptions(colonist).Single();
+			Assert.True(refused.Disabled);
+			Assert.Equal("txt_LFDrillWaterVein (Reserved)", refused.Label);
+			other.jobs.EndCurrentJob(JobCondition.InterruptForced);
+			drill.GetFloatMenuOptions(colonist).Single().action();
+			Assert.Equal(LFJobDefOf.LFJob_WaterVeinDrill, colonist.CurJobDef);
 			int ticks = Host.TickUntilIdle(colonist, 2000);
 			Assert.InRange(ticks, 1000, 1020);
 			Assert.True(drill.Destroyed);

@@ -5,6 +5,7 @@
  * writes operatingAtHighPower back to the comp, and the overlay graphics read that flag to decide
  * whether to animate. Draw adds the heater or cooler overlay on top.
  */
+using System.Collections.Generic;
 using Verse;
 using RimWorld;
 using UnityEngine;
@@ -154,6 +155,38 @@ namespace LostForest
 		{
 			base.PostExposeData();
 			Scribe_Values.Look<float>(ref this.targetTemperature, "targetTemperature", 0f, false);
+		}
+
+		/// <summary>
+		/// Commands that lower and raise the target by one degree, within the props' min and max.
+		/// </summary>
+		public override IEnumerable<Gizmo> CompGetGizmosExtra()
+		{
+			foreach (Gizmo item in base.CompGetGizmosExtra())
+			{
+				yield return item;
+			}
+			Command_Action lower = new Command_Action();
+			lower.defaultLabel = "txt_LFTempLower".Translate();
+			lower.icon = CommonTex.tempLower;
+			lower.action = delegate
+			{
+				this.targetTemperature = Mathf.Clamp(this.targetTemperature - 1f, this.Props.minTargetTemperature, this.Props.maxTargetTemperature);
+			};
+			yield return lower;
+			Command_Action raise = new Command_Action();
+			raise.defaultLabel = "txt_LFTempRaise".Translate();
+			raise.icon = CommonTex.tempRaise;
+			raise.action = delegate
+			{
+				this.targetTemperature = Mathf.Clamp(this.targetTemperature + 1f, this.Props.minTargetTemperature, this.Props.maxTargetTemperature);
+			};
+			yield return raise;
+		}
+
+		public override string CompInspectStringExtra()
+		{
+			return "txt_LFTargetTemperature".Translate(this.targetTemperature.ToString("F0"));
 		}
 	}
 

@@ -283,5 +283,7 @@ namespace LostForest
 		public static Texture2D skill_AdrenalineBurst_ON_FH = ContentFinder<Texture2D>.Get("System/SkillIcon/AdrenalineBurst_ToggleON_Flammelia");
 		public static Texture2D skill_AnimalRetreat = ContentFinder<Texture2D>.Get("System/SkillIcon/Retreat");
 		public static Texture2D stopParty = ContentFinder<Texture2D>.Get("System/StopParty");
+		public static Texture2D tempLower = ContentFinder<Texture2D>.Get("System/TempLower");
+		public static Texture2D tempRaise = ContentFinder<Texture2D>.Get("System/TempRaise");
 	}
 }
