@@ -86,20 +86,25 @@ namespace LostForest.Tests
 		public void QualityAllowsForTheRoomTheBedAndSelfTreatment()
 		{
 			Map map = Host.NewGame();
+			Host.Tick(5400);
 			Pawn lefca = Host.Spawn(LFPawnKindDefOf.LF_Lefca, new IntVec3(5, 0, 5), Faction.OfPlayer);
 			Pawn patient = Host.Colonist(new IntVec3(6, 0, 5));
+			Thing bed = Host.Spawn(DefDatabase<ThingDef>.GetNamed("Bed"), patient.Position);
+			patient.jobs.StartJob(new Job(JobDefOf.LayDown, bed));
+			patient.jobs.posture = PawnPosture.LayingInBed;
+			Hediff stab = Host.Injure<Hediff_Injury>(patient, "Stab", 5f);
+			map.room.stats[RoomStatDefOf.Cleanliness] = 2f;
+			Find.Selector.Select(lefca);
+			AidGizmo(lefca).action(patient);
+			Host.TickUntilIdle(lefca);
+			Assert.Equal((0.3f + 0.1f) * 1.1f, stab.TryGetComp<HediffComp_TendDuration>().tendQuality, 3);
+
+			patient.jobs.posture = PawnPosture.Standing;
 			Hediff cut = Host.Injure<Hediff_Injury>(patient, "Cut", 5f);
 			map.room.stats[RoomStatDefOf.Cleanliness] = -2f;
 			JobDriver_LFFirstAid.DoFirstAid(lefca, patient);
 			Assert.Equal(0.3f * 0.7f, cut.TryGetComp<HediffComp_TendDuration>().tendQuality, 3);
 			Assert.Equal(Find.TickManager.TicksGame, lefca.GetComp<CompLFFirstAidMastery>().LastAidTick);
-
-			map.room.stats[RoomStatDefOf.Cleanliness] = 2f;
-			Host.Spawn(DefDatabase<ThingDef>.GetNamed("Bed"), patient.Position);
-			patient.jobs.posture = PawnPosture.LayingInBed;
-			Hediff stab = Host.Injure<Hediff_Injury>(patient, "Stab", 5f);
-			JobDriver_LFFirstAid.DoFirstAid(lefca, patient);
-			Assert.Equal((0.3f + 0.1f) * 1.1f, stab.TryGetComp<HediffComp_TendDuration>().tendQuality, 3);
 
 			map.room.stats[RoomStatDefOf.Cleanliness] = 0f;
 			Hediff bite = Host.Injure<Hediff_Injury>(lefca, "Bite", 5f);

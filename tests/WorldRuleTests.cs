@@ -59,7 +59,7 @@ namespace LostForest.Tests
 		}
 
 		[Fact]
-		public void AtMostThreeServantDragonsLiveButOneInAPlayerCaravanMayReturn()
+		public void AtMostThreeServantDragonsLiveButOneInAPlayerCaravanMayReturnAndCountsOnce()
 		{
 			Map map = Host.NewGame();
 			for (int i = 0; i < 3; i++)
@@ -75,6 +75,8 @@ namespace LostForest.Tests
 			caravan.pawns.Add(traveller);
 			Find.WorldObjects.Add(caravan);
 			Assert.Same(traveller, GenSpawn.Spawn(traveller, new IntVec3(9, 0, 3), map));
+			map.mapPawns.AllPawnsSpawned.First(p => p != traveller).Destroy();
+			Assert.NotNull(GenSpawn.Spawn(PawnGenerator.GeneratePawn(LFPawnKindDefOf.LF_PetiteServantDragon), new IntVec3(11, 0, 3), map));
 		}
 
 		[Fact]

@@ -86,6 +86,8 @@ namespace RimWorld.Planet
 				pawns.Add(pawn);
 			}
 		}
+
+		public void RemovePawn(Pawn p) => pawns.Remove(p);
 	}
 
 	public class WorldObject

@@ -326,9 +326,12 @@ namespace Verse.AI
 			{
 				return;
 			}
+			if (curJob.def != JobDefOf.Wait_MaintainPosture)
+			{
+				posture = PawnPosture.Standing;
+			}
 			curJob = null;
 			curDriver = null;
-			posture = PawnPosture.Standing;
 			pawn.pather.StopDead();
 			driver.Cleanup(condition);
 			pawn.Map?.reservationManager.ReleaseAllClaimedBy(pawn);

@@ -430,6 +430,10 @@ namespace Verse
 		public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot, WipeMode wipeMode = WipeMode.Vanish, bool respawningAfterLoad = false)
 		{
 			newThing.holdingOwner?.Remove(newThing);
+			if (newThing is Pawn pawn)
+			{
+				Find.WorldPawns?.RemovePawn(pawn);
+			}
 			newThing.Position = loc;
 			newThing.Rotation = rot;
 			newThing.SpawnSetup(map, respawningAfterLoad);
