@@ -41,7 +41,6 @@ namespace UnityEngine
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => a * d;
 		public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 		public override bool Equals(object obj) => obj is Vector3 v && v == this;
@@ -201,10 +200,6 @@ namespace UnityEngine
 		public static void InitState(int seed) => random = new System.Random(seed);
 
 		public static float value => (float)random.NextDouble();
-
-		public static float Range(float min, float max) => min + (max - min) * value;
-
-		public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
 	}
 
 	public static class Time

@@ -21,8 +21,7 @@ namespace RimWorld
 	public enum JoyTickFullJoyAction
 	{
 		None,
-		EndJob,
-		GoToNextToil
+		EndJob
 	}
 
 	public static class StatExtension
@@ -32,13 +31,10 @@ namespace RimWorld
 
 	public struct StatRequest
 	{
-		public Thing Thing;
 	}
 
 	public abstract class StatPart
 	{
-		public StatDef parentStat;
-
 		public abstract void TransformValue(StatRequest req, ref float val);
 
 		public abstract string ExplanationPart(StatRequest req);
@@ -307,8 +303,7 @@ namespace RimWorld
 		Aprimay,
 		Jugust,
 		Septober,
-		Decembary,
-		Undefined
+		Decembary
 	}
 
 	public static class GenDate

@@ -46,8 +46,6 @@ namespace RimWorld.Planet
 
 		public StoryState StoryState => storyState;
 
-		public int Tile => -1;
-
 		public T GetComponent<T>() where T : WorldComponent => components.OfType<T>().FirstOrDefault();
 	}
 
@@ -63,9 +61,7 @@ namespace RimWorld.Planet
 
 	public enum PawnDiscardDecideMode
 	{
-		Decide,
-		KeepForever,
-		Discard
+		Decide
 	}
 
 	public class WorldPawns
@@ -240,8 +236,6 @@ namespace RimWorld
 	public interface IIncidentTarget
 	{
 		StoryState StoryState { get; }
-
-		int Tile { get; }
 	}
 
 	public class StoryState
@@ -261,7 +255,6 @@ namespace RimWorld
 	{
 		public IIncidentTarget target;
 		public float points = -1f;
-		public bool forced;
 	}
 
 	public class IncidentWorker

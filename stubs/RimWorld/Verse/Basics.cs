@@ -174,24 +174,9 @@ namespace Verse
 
 	public enum AltitudeLayer : byte
 	{
-		Terrain,
-		TerrainScatter,
-		Floor,
-		FloorEmplacement,
-		Shadows,
-		LayingPawn,
-		SmallWire,
-		Filth,
-		Item,
-		Building,
-		Pawn,
-		Projectile,
-		Skyfaller,
-		Blueprint,
-		MetaOverlays,
-		Weather,
-		LightingOverlay,
-		MoteOverhead
+		Item = 8,
+		Blueprint = 13,
+		MoteOverhead = 17
 	}
 
 	public static class Altitudes
@@ -201,7 +186,6 @@ namespace Verse
 
 	public enum RotationDirection
 	{
-		None,
 		Clockwise,
 		Counterclockwise,
 		Opposite
@@ -217,9 +201,7 @@ namespace Verse
 		}
 
 		public static Rot4 North => new Rot4(0);
-		public static Rot4 East => new Rot4(1);
 		public static Rot4 South => new Rot4(2);
-		public static Rot4 West => new Rot4(3);
 
 		public float AsAngle => rotInt * 90f;
 
@@ -273,7 +255,6 @@ namespace Verse
 			this.z = z;
 		}
 
-		public static IntVec3 Zero => new IntVec3(0, 0, 0);
 		public static IntVec3 Invalid => new IntVec3(-1000, -1000, -1000);
 		public static IntVec3 North => new IntVec3(0, 0, 1);
 		public static IntVec3 East => new IntVec3(1, 0, 0);
@@ -289,7 +270,6 @@ namespace Verse
 		public int LengthHorizontalSquared => x * x + z * z;
 
 		public Vector3 ToVector3() => new Vector3(x, y, z);
-		public Vector3 ToVector3Shifted() => new Vector3(x + 0.5f, y, z + 0.5f);
 		public Vector3 ToVector3ShiftedWithAltitude(AltitudeLayer AltLayer) => new Vector3(x + 0.5f, Altitudes.AltitudeFor(AltLayer), z + 0.5f);
 
 		public bool InHorDistOf(IntVec3 otherLoc, float maxDist)
@@ -321,8 +301,6 @@ namespace Verse
 		Building,
 		Plant,
 		Projectile,
-		Filth,
-		Gas,
 		Attachment,
 		Mote,
 		Ethereal
@@ -331,7 +309,6 @@ namespace Verse
 	public enum Traversability
 	{
 		Standable,
-		PassThroughOnly,
 		Impassable
 	}
 
@@ -339,21 +316,16 @@ namespace Verse
 	{
 		Unspecified,
 		None,
-		Some,
 		Deadly
 	}
 
 	public enum TraverseMode
 	{
-		ByPawn,
-		PassDoors,
-		NoPassClosedDoors,
-		PassAllDestroyableThings
+		ByPawn
 	}
 
 	public enum PathEndMode
 	{
-		None,
 		OnCell,
 		Touch,
 		ClosestTouch,

@@ -14,8 +14,6 @@ namespace Verse
 		public string label;
 		public string description;
 
-		public string LabelCap => label.CapitalizeFirst();
-
 		public override string ToString() => defName;
 	}
 
@@ -28,7 +26,6 @@ namespace Verse
 		private static readonly Dictionary<string, T> defsByName = new Dictionary<string, T>();
 
 		public static IEnumerable<T> AllDefs => defsList;
-		public static List<T> AllDefsListForReading => defsList;
 
 		public static void Add(T def)
 		{
@@ -45,7 +42,7 @@ namespace Verse
 			T def = GetNamedSilentFail(defName);
 			if (def == null && errorOnFail)
 			{
-				Log.Error("Failed to find " + typeof(T) + " named " + defName + ". There are " + defsList.Count + " defs of this type loaded.");
+				Log.Error("DefDatabase<" + typeof(T).Name + ">: no def named " + defName + " among " + defsList.Count + ".");
 			}
 			return def;
 		}
@@ -128,7 +125,6 @@ namespace Verse
 	{
 		public DamageDef damageDef;
 		public int damageAmountBase = 10;
-		public float speed = 50f;
 	}
 
 	public class MoteProperties
@@ -151,13 +147,10 @@ namespace Verse
 		public ThingDef blueprintDef;
 		public float specialDisplayRadius;
 		public bool useHitPoints = true;
-		public int stackLimit = 1;
 
 		public List<VerbProperties> Verbs => verbs ?? new List<VerbProperties>();
 
 		public bool IsWeaponUsingProjectiles => Verbs.Any(x => x.defaultProjectile != null);
-
-		public T GetCompProperties<T>() where T : CompProperties => comps.OfType<T>().FirstOrDefault();
 	}
 
 	public class PawnKindDef : Def

@@ -120,8 +120,7 @@ namespace Verse
 
 	public enum WindowLayer
 	{
-		GameUI,
-		Dialog
+		GameUI
 	}
 
 	public abstract class Window
@@ -257,9 +256,7 @@ namespace Verse
 
 	public enum GizmoState
 	{
-		Clear,
-		Interacted,
-		Mouseover
+		Clear
 	}
 
 	public struct GizmoResult
@@ -354,8 +351,6 @@ namespace RimWorld
 		public bool canTargetFires;
 		public bool mapObjectTargetsMustBeAutoAttackable = true;
 		public Predicate<TargetInfo> validator;
-
-		public bool CanTarget(TargetInfo targ) => targ.Thing != null && (targ.Thing is Pawn ? canTargetPawns : targ.Thing is Fire ? canTargetFires : canTargetBuildings) && (validator == null || validator(targ));
 	}
 
 	/// <summary>

@@ -90,7 +90,7 @@ namespace Verse
 			List<Texture2D> textures = ContentFinder<Texture2D>.GetAllInFolder(path);
 			if (textures.Count == 0)
 			{
-				Log.Error("Collection cannot init: No textures found at path " + path);
+				Log.Error("Graphic_Collection: the folder " + path + " holds no texture.");
 			}
 			subGraphics = textures.Select(t => GraphicDatabase.Get<Graphic_Single>(path + "/" + t.name, shader, drawSize, color)).ToArray();
 		}

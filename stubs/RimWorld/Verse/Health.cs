@@ -10,7 +10,6 @@ namespace Verse
 {
 	public class BodyPartRecord
 	{
-		public string label;
 	}
 
 	public class Pawn_HealthTracker
@@ -139,7 +138,6 @@ namespace Verse
 		}
 
 		public virtual string Label => def.label;
-		public string LabelCap => Label.CapitalizeFirst();
 		public virtual bool ShouldRemove => Severity <= 0f;
 
 		public virtual bool TendableNow(bool ignoreTimer = false) => def.tendable && Severity > 0f && !this.IsTended();
@@ -268,7 +266,6 @@ namespace Verse
 		public HediffCompProperties props;
 
 		public Pawn Pawn => parent.pawn;
-		public HediffDef Def => parent.def;
 
 		public virtual bool CompShouldRemove => false;
 

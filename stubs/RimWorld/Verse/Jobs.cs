@@ -16,20 +16,17 @@ namespace Verse.AI
 		Succeeded,
 		Incompletable,
 		InterruptOptional,
-		InterruptForced,
-		Errored
+		InterruptForced
 	}
 
 	public enum JobTag
 	{
 		NoTag,
-		Misc,
-		Idle
+		Misc
 	}
 
 	public enum TargetIndex
 	{
-		None,
 		A,
 		B,
 		C
@@ -37,15 +34,13 @@ namespace Verse.AI
 
 	public enum ToilCompleteMode
 	{
-		Undefined,
 		Instant,
 		PatherArrival,
 		Delay,
-		FinishedBusy,
 		Never
 	}
 
-	public class Job : IExposable
+	public class Job
 	{
 		public JobDef def;
 		public LocalTargetInfo targetA = LocalTargetInfo.Invalid;
@@ -53,7 +48,6 @@ namespace Verse.AI
 		public LocalTargetInfo targetC = LocalTargetInfo.Invalid;
 		public int expiryInterval = -1;
 		public bool endAfterTendedOnce;
-		public int count = -1;
 
 		public Job(JobDef def)
 		{
@@ -78,12 +72,6 @@ namespace Verse.AI
 			driver.pawn = driverPawn;
 			driver.job = this;
 			return driver;
-		}
-
-		public void ExposeData()
-		{
-			Scribe_Values.Look(ref def, "def");
-			Scribe_Values.Look(ref expiryInterval, "expiryInterval", -1);
 		}
 
 		public override string ToString() => def.defName;
@@ -568,7 +556,6 @@ namespace Verse.AI
 		}
 
 		public bool Moving => moving;
-		public LocalTargetInfo Destination => destination;
 
 		public void StartPath(LocalTargetInfo dest, PathEndMode peMode)
 		{
@@ -628,7 +615,7 @@ namespace Verse.AI
 			{
 				if (errorOnFailed)
 				{
-					Log.Error("Could not reserve " + target + " for " + claimant);
+					Log.Error(claimant + " can't reserve " + target + ": another pawn holds it.");
 				}
 				return false;
 			}

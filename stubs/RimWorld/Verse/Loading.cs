@@ -42,8 +42,6 @@ namespace Verse
 			intContent = content;
 		}
 
-		public ModContentPack Content => intContent;
-
 		private string SettingsPath(Type t) => Path.Combine(GenFilePaths.ConfigFolderPath, "Mod_" + intContent.Name + "_" + t.Name + ".xml");
 
 		public T GetSettings<T>() where T : ModSettings, new()
@@ -58,7 +56,6 @@ namespace Verse
 					settings.ExposeData();
 					Scribe.loader.FinalizeLoading();
 				}
-				settings.Mod = this;
 				modSettings = settings;
 			}
 			return (T)modSettings;
@@ -84,13 +81,9 @@ namespace Verse
 
 	public abstract class ModSettings : IExposable
 	{
-		public Mod Mod;
-
 		public virtual void ExposeData()
 		{
 		}
-
-		public void Write() => Mod.WriteSettings();
 	}
 
 	public static class GenFilePaths
@@ -196,7 +189,7 @@ namespace Verse
 				Def def = DirectXmlLoader.GetDef(field.FieldType, field.Name, false);
 				if (def == null)
 				{
-					Log.Error("Failed to find " + field.FieldType + " named " + field.Name + ". There are " + DirectXmlLoader.CountOf(field.FieldType) + " defs of this type loaded.");
+					Log.Error(type.Name + "." + field.Name + ": no " + field.FieldType.Name + " of this name among " + DirectXmlLoader.CountOf(field.FieldType) + ".");
 				}
 				else
 				{
@@ -227,7 +220,7 @@ namespace Verse
 				Type type = ClassOf(node, null);
 				if (type == null || !typeof(Def).IsAssignableFrom(type))
 				{
-					Log.Error("Could not find a def class named " + node.Name + " in " + file);
+					Log.Error(file + ": " + node.Name + " is no def class.");
 					continue;
 				}
 				Def def = (Def)Activator.CreateInstance(type);
@@ -253,7 +246,7 @@ namespace Verse
 			Def def = (Def)typeof(DefDatabase<>).MakeGenericType(type).GetMethod("GetNamedSilentFail").Invoke(null, new object[] { defName });
 			if (def == null && errorOnFail)
 			{
-				Log.Error("Could not resolve cross-reference to " + type.Name + " named " + defName);
+				Log.Error("A def refers to the " + type.Name + " " + defName + ", which is not loaded.");
 			}
 			return def;
 		}
@@ -277,7 +270,7 @@ namespace Verse
 				FieldInfo field = obj.GetType().GetField(child.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 				if (field == null)
 				{
-					Log.Error("XML error: " + child.Name + " doesn't correspond to any field in type " + obj.GetType().Name + ".");
+					Log.Error(obj.GetType().Name + " has no field " + child.Name + ".");
 					continue;
 				}
 				if (typeof(Def).IsAssignableFrom(field.FieldType))
@@ -430,7 +423,7 @@ namespace Verse
 			}
 			if (tex == null && reportFailure)
 			{
-				Log.Error("Could not load " + typeof(T).Name + " at " + itemPath);
+				Log.Error("ContentFinder<" + typeof(T).Name + ">: nothing at " + itemPath + ".");
 			}
 			return tex as T;
 		}

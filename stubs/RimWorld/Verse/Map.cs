@@ -94,8 +94,6 @@ namespace Verse
 
 		public StoryState StoryState => storyState;
 
-		public T GetComponent<T>() where T : MapComponent => components.OfType<T>().FirstOrDefault();
-
 		public void MapPreTick()
 		{
 			int ticks = Find.TickManager.TicksGame;
@@ -337,8 +335,6 @@ namespace Verse
 
 	public enum OverlayTypes
 	{
-		NeedsPower,
-		PowerOff,
 		BurningWick,
 		QuestionMark
 	}
@@ -371,9 +367,6 @@ namespace Verse
 
 	public enum RegionType
 	{
-		None = 0,
-		Normal = 1,
-		Portal = 4,
 		Set_Passable = 7
 	}
 
@@ -391,8 +384,6 @@ namespace Verse
 			this.map = map;
 		}
 
-		public Map Map => map;
-		public Room Room => map.room;
 		public IEnumerable<IntVec3> Cells => map.AllCells;
 		public ListerThings ListerThings => map.listerThings;
 

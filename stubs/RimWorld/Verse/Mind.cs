@@ -42,7 +42,6 @@ namespace Verse.AI
 			this.pawn = pawn;
 		}
 
-		public MentalState CurState => curStateInt;
 		public MentalStateDef CurStateDef => curStateInt?.def;
 		public bool InMentalState => curStateInt != null;
 

@@ -11,8 +11,6 @@ namespace Verse
 	public enum VerbCategory
 	{
 		Misc,
-		Nonnative,
-		Ignite,
 		BeatFire
 	}
 

@@ -161,7 +161,6 @@ namespace Verse
 
 	public class Pawn_AgeTracker
 	{
-		public int ageBiologicalTicks;
 	}
 
 	public class Pawn_GuestTracker
@@ -318,9 +317,7 @@ namespace Verse
 
 	public enum RotDrawMode
 	{
-		Fresh,
-		Rotting,
-		Dessicated
+		Fresh
 	}
 
 	public class ApparelGraphicRecord

@@ -27,10 +27,7 @@ namespace Verse
 	public enum LookMode
 	{
 		Undefined,
-		Value,
-		Deep,
-		Reference,
-		Def
+		Reference
 	}
 
 	public class ScribeSaver

@@ -18,14 +18,12 @@ namespace Verse
 	public enum DestroyMode
 	{
 		Vanish,
-		KillFinalize,
-		Deconstruct
+		KillFinalize
 	}
 
 	public enum WipeMode
 	{
-		Vanish,
-		FullRefund
+		Vanish
 	}
 
 	public interface IThingHolder
@@ -445,8 +443,7 @@ namespace Verse
 	{
 		public enum SourceCategory
 		{
-			ThingOrUnknown,
-			Collapse
+			ThingOrUnknown
 		}
 
 		private DamageDef defInt;
@@ -572,9 +569,7 @@ namespace Verse
 	public enum ProjectileHitFlags
 	{
 		None = 0,
-		IntendedTarget = 1,
-		NonTargetPawns = 2,
-		All = -1
+		IntendedTarget = 1
 	}
 
 	/// <summary>
