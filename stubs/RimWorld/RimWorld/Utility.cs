@@ -250,12 +250,7 @@ namespace RimWorld
 		public static void ForceWait(Pawn pawn, int ticks, Thing faceTarget = null, bool maintainPosture = false)
 		{
 			Job job = new Job(maintainPosture ? JobDefOf.Wait_MaintainPosture : JobDefOf.Wait, faceTarget) { expiryInterval = ticks };
-			PawnPosture posture = pawn.jobs.posture;
 			pawn.jobs.StartJob(job, JobCondition.InterruptForced, null, true);
-			if (maintainPosture)
-			{
-				pawn.jobs.posture = posture;
-			}
 		}
 
 		public static void GainComfortFromCellIfPossible(Pawn p, bool chairsOnly = false)

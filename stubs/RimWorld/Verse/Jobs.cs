@@ -281,14 +281,20 @@ namespace Verse.AI
 		}
 
 		/// <summary>
-		/// Ends the current job, makes the new job's driver, makes its reservations and starts its first toil.
+		/// Ends the current job, makes the new job's driver, makes its reservations and starts its first toil. A wait that
+		/// maintains posture keeps the pawn's posture when it starts and when it ends.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void StartJob(Job newJob, JobCondition lastJobEndCondition = JobCondition.None, ThinkNode jobGiver = null, bool resumeCurJobAfterwards = false, bool cancelBusyStances = true, ThinkTreeDef thinkTree = null, JobTag? tag = null, bool fromQueue = false, bool canReturnCurJobToPool = false)
 		{
+			PawnPosture keptPosture = posture;
 			if (curJob != null)
 			{
 				EndCurrentJob(lastJobEndCondition == JobCondition.None ? JobCondition.InterruptForced : lastJobEndCondition, false);
+			}
+			if (newJob.def == JobDefOf.Wait_MaintainPosture)
+			{
+				posture = keptPosture;
 			}
 			if (cancelBusyStances && pawn.stances.curStance is Stance_Busy)
 			{
