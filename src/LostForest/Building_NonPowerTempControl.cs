@@ -171,7 +171,7 @@ namespace LostForest
 			lower.icon = CommonTex.tempLower;
 			lower.action = delegate
 			{
-				this.targetTemperature = Mathf.Clamp(this.targetTemperature - 1f, this.Props.minTargetTemperature, this.Props.maxTargetTemperature);
+				this.OffsetTargetTemperature(-1f);
 			};
 			yield return lower;
 			Command_Action raise = new Command_Action();
@@ -179,9 +179,14 @@ namespace LostForest
 			raise.icon = CommonTex.tempRaise;
 			raise.action = delegate
 			{
-				this.targetTemperature = Mathf.Clamp(this.targetTemperature + 1f, this.Props.minTargetTemperature, this.Props.maxTargetTemperature);
+				this.OffsetTargetTemperature(1f);
 			};
 			yield return raise;
+		}
+
+		private void OffsetTargetTemperature(float offset)
+		{
+			this.targetTemperature = Mathf.Clamp(this.targetTemperature + offset, this.Props.minTargetTemperature, this.Props.maxTargetTemperature);
 		}
 
 		public override string CompInspectStringExtra()
