@@ -33,12 +33,12 @@ namespace LF_HarmonyPatche
 					return true;
 				}
 
-				// Damage at or below the threshold is marked absorbed; the original still runs and
-				// sees the flag.
+				// Damage at or below the threshold is marked absorbed, and the original, which would
+				// reset the flag, is skipped.
 				if (compDLDC.ThreshAmount >= dinfo.Amount)
 				{
 					absorbed = true;
-					return true;
+					return false;
 				}
 				if(compDLDC.LimitAmount > 0)
 				{

@@ -25,8 +25,8 @@ namespace LF_HarmonyPatche
 	{
 		// Bathing pawns are drawn at the bath building's facing and altitude, with the body hidden
 		// in a spring or when the setting disables it.
-		private static void Prefix(PawnRenderer __instance, Vector3 rootLoc, float angle,
-			bool renderBody, Rot4 bodyFacing, Rot4 headFacing, RotDrawMode bodyDrawType, bool portrait, bool headStump, bool invisible)
+		private static void Prefix(PawnRenderer __instance, ref Vector3 rootLoc, ref float angle,
+			ref bool renderBody, Rot4 bodyFacing, Rot4 headFacing, RotDrawMode bodyDrawType, bool portrait, bool headStump, bool invisible)
 		{
 			Pawn pawn = Traverse.Create(__instance).Field("pawn").GetValue<Pawn>();
 			if (!portrait && pawn != null && !pawn.Dead && pawn.Map != null && pawn.RaceProps.Humanlike && pawn.health.hediffSet.HasHediff(HediffDef.Named("Hed_LFBathing"), false))
@@ -42,8 +42,6 @@ namespace LF_HarmonyPatche
 				float baseHeadOffsetIndex = -__instance.BaseHeadOffsetAt(Rot4.South).z;
 				Vector3 drawPos = rotation.FacingCell.ToVector3();
 				
-				// The parameters are assigned by value, not by ref, so these new values reach only
-				// this Prefix, not the original method.
 				rootLoc = v;
 				rootLoc.y += 0.0078f;
 

@@ -107,9 +107,9 @@ namespace Verse
 		/// The base call lets the comps absorb the hit; a dead pawn takes no more damage.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override void PreApplyDamage(ref DamageInfo dinfo, ref bool absorbed)
+		public override void PreApplyDamage(ref DamageInfo dinfo, out bool absorbed)
 		{
-			base.PreApplyDamage(ref dinfo, ref absorbed);
+			base.PreApplyDamage(ref dinfo, out absorbed);
 			if (Dead)
 			{
 				absorbed = true;

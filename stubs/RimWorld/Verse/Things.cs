@@ -213,8 +213,9 @@ namespace Verse
 		public virtual ushort PathWalkCostFor(Pawn p) => 0;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public virtual void PreApplyDamage(ref DamageInfo dinfo, ref bool absorbed)
+		public virtual void PreApplyDamage(ref DamageInfo dinfo, out bool absorbed)
 		{
+			absorbed = false;
 		}
 
 		public virtual void PostApplyDamage(DamageInfo dinfo, float totalDamageDealt)
@@ -231,8 +232,7 @@ namespace Verse
 			{
 				return result;
 			}
-			bool absorbed = false;
-			PreApplyDamage(ref dinfo, ref absorbed);
+			PreApplyDamage(ref dinfo, out bool absorbed);
 			if (absorbed)
 			{
 				return result;
@@ -318,9 +318,9 @@ namespace Verse
 		public void BroadcastCompSignal(string signal) => comps.ForEach(c => c.ReceiveCompSignal(signal));
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override void PreApplyDamage(ref DamageInfo dinfo, ref bool absorbed)
+		public override void PreApplyDamage(ref DamageInfo dinfo, out bool absorbed)
 		{
-			base.PreApplyDamage(ref dinfo, ref absorbed);
+			base.PreApplyDamage(ref dinfo, out absorbed);
 			for (int i = 0; i < comps.Count && !absorbed; i++)
 			{
 				comps[i].PostPreApplyDamage(dinfo, out absorbed);
