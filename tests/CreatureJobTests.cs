@@ -56,7 +56,7 @@ namespace LostForest.Tests
 		}
 
 		[Fact]
-		public void AFoxiaHealsOnePermanentInjuryOfAColonistFirst()
+		public void AFoxiaHealsEachPermanentInjuryOfAColonistFirst()
 		{
 			Map map = Host.NewGame();
 			Pawn foxia = Host.Spawn(LFPawnKindDefOf.LF_Foxia, new IntVec3(5, 0, 5), Faction.OfPlayer);
@@ -70,10 +70,9 @@ namespace LostForest.Tests
 			Assert.Equal(colonist, result.Job.targetA.Thing);
 			foxia.jobs.StartJob(result.Job);
 			Host.TickUntilIdle(foxia);
-			Assert.Single(colonist.health.hediffSet.hediffs);
-			Assert.Equal("MSG_FoxianHealingSucceeded(colonist, foxia)", Messages.Recorded.Single().text);
+			Assert.Empty(colonist.health.hediffSet.hediffs);
+			Assert.Equal(new[] { "MSG_FoxianHealingSucceeded(colonist, foxia)", "MSG_FoxianHealingSucceeded(colonist, foxia)" }, Messages.Recorded.Select(m => m.text));
 
-			colonist.health.RemoveHediff(colonist.health.hediffSet.hediffs[0]);
 			Assert.Equal(muffalo, giver.TryIssueJobPackage(foxia, default(JobIssueParams)).Job.targetA.Thing);
 			muffalo.health.RemoveHediff(muffalo.health.hediffSet.hediffs[0]);
 			Assert.False(giver.TryIssueJobPackage(foxia, default(JobIssueParams)).IsValid);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using RimWorld;
 using Verse;
 using Xunit;
@@ -120,9 +119,11 @@ namespace LostForest.Tests
 		[Fact]
 		public void AHolyWoodSaplingTreatsFriendlyPawnsInRangeEachIntervalAndThrowsParticles()
 		{
+			// An earlier game ran past a pass of the shared clock; the new one still purifies at once.
+			Host.NewGame();
+			Host.Spawn(LFDefOf.LF_HolyWoodSapling, new IntVec3(10, 0, 10));
+			Host.Tick(2600);
 			Map map = Host.NewGame();
-			// The purification clock is static, shared by every game: a new game starts it afresh.
-			typeof(CompHolyWoodPurification).GetField("LastPurificationTick", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -100000);
 			Pawn near = Host.Colonist(new IntVec3(10, 0, 15));
 			Pawn far = Host.Colonist(new IntVec3(25, 0, 25));
 			foreach (Pawn p in new[] { near, far })
@@ -152,6 +153,7 @@ namespace LostForest.Tests
 			ThoughtWorker worker = DefDatabase<ThoughtDef>.GetNamed("LF_Thought_ElderTreeSapling").Worker;
 			Assert.True(worker.CurrentState(near).Active);
 			Assert.False(worker.CurrentState(far).Active);
+			Assert.True(worker.CurrentState(Host.Spawn(DefDatabase<PawnKindDef>.GetNamed("Colonist"), new IntVec3(12, 0, 12))).Active);
 		}
 
 		[Fact]

@@ -197,7 +197,7 @@ namespace LostForest
 
 	/// <summary>
 	/// Def-side settings: a device is a cooler unless IsHeater is set, moves 12 energy per second
-	/// by default, and has a default target of 21 degrees.
+	/// by default (a cooler's def gives a negative amount), and has a default target of 21 degrees.
 	/// </summary>
 	public class CompProperties_NonPowerTempControl : CompProperties
 	{ 

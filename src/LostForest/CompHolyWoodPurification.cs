@@ -57,8 +57,9 @@ namespace LostForest
             int NowTick = Find.TickManager.TicksGame;
 
             // Runs strictly after the interval: with intervalTick 250 and a last run at tick 1000,
-            // the next pass happens at tick 1251.
-            if (this.parent.Spawned && NowTick > LastPurificationTick + intervalTick)
+            // the next pass happens at tick 1251. A clock behind the last run belongs to an earlier
+            // game, so the pass runs at once.
+            if (this.parent.Spawned && (NowTick > LastPurificationTick + intervalTick || NowTick < LastPurificationTick))
             {
                 // Stamped before the scan, so other saplings ticking on this same tick find the
                 // interval not yet elapsed.

@@ -174,11 +174,11 @@ namespace LostForest
             Matrix4x4 matrix = default(Matrix4x4);
             matrix.SetTRS(loc, Quaternion.AngleAxis(extraRotation, Vector3.up), s);
             Material material = this.MatSingle;
-            // The alpha is multiplied into the shared material's colour on every draw. This change
-            // persists and compounds each frame when Alpha is below 1.
+            // The alpha scales the graphic's own colour, and the result is written into the shared
+            // material's colour on every draw while Alpha is below 1.
             if (this.matAlpha < 1f)
             {
-                Color color2 = material.color;
+                Color color2 = this.Color;
                 color2.a *= this.matAlpha;
                 material.color = color2;
             }

@@ -35,7 +35,7 @@ namespace LostForest
 		}
 
 		public Dialog_Event(DiaNode nodeRoot, bool delayInteractivity = false, bool radioMode = false, string title = null)
-			: base(nodeRoot, radioMode, false, null)
+			: base(nodeRoot, delayInteractivity, radioMode, null)
 		{
 			this.title = title;
 			this.GotoNode(nodeRoot);

@@ -42,7 +42,7 @@ namespace LostForest
 		}
 
         public Dialog_LFTest(DiaNode nodeRoot, bool delayInteractivity = false, bool radioMode = false, string title = null)
-                : base(nodeRoot, radioMode)
+                : base(nodeRoot, delayInteractivity, radioMode)
         {
             this.title = title;
             this.GotoNode(nodeRoot);
@@ -84,7 +84,7 @@ namespace LostForest
             // The box keeps 40 px from the right edge and 20 px from the bottom. For a content
             // area 584 wide, x becomes 584 - 240 - 40 = 304.
             texRect.x = atZero.width - texRect.width - 40;
-            texRect.y = atZero.height - texRect.height - 20;
+            texRect.y = atZero.yMax - texRect.height - 20;
 
             // The texture keeps its aspect ratio and is scaled to 90 % of the box.
             Widgets.DrawTextureFitted(texRect, capTex, 0.9f);

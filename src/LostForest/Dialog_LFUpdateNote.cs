@@ -43,7 +43,7 @@ namespace LostForest
 		}
 
         public Dialog_LFUpdateNote(DiaNode nodeRoot, bool delayInteractivity = false, bool radioMode = false, string title = null)
-                : base(nodeRoot, radioMode)
+                : base(nodeRoot, delayInteractivity, radioMode)
         {
             this.title = title;
             // The root node is entered at once, so DrawNode has content from the first frame.

@@ -175,11 +175,11 @@ namespace LostForest
             // Unlike the base graphics, glows turn around the vertical axis by extraRotation.
             matrix = Matrix4x4.TRS(loc, Quaternion.AngleAxis(extraRotation, Vector3.up), rSize);
             Material matSingle = graphic.MatSingle;
-            // The alpha is scaled only when below 1, and the result is written into the frame's
-            // material colour itself.
+            // The alpha is scaled only when below 1, from the graphic's own colour, and the result
+            // is written into the frame's material colour itself.
             if (matAlpha < 1f)
             {
-                Color t = matSingle.color;
+                Color t = graphic.Color;
                 t.a *= matAlpha;
                 matSingle.color = t;
             }
@@ -249,7 +249,7 @@ namespace LostForest
             Material matSingle = graphic.MatSingle;
             if (matAlpha < 1f)
             {
-                Color t = matSingle.color;
+                Color t = graphic.Color;
                 t.a *= matAlpha;
                 matSingle.color = t;
             }

@@ -12,9 +12,8 @@ namespace LostForest
         private float Radius = LFDefOf.LF_HolyWoodSapling.specialDisplayRadius;
 		protected override ThoughtState CurrentStateInternal(Pawn p)
 		{
-			// Faction is read without a null check, so a spawned pawn with no faction would fail
-			// here.
-			if (!p.Spawned || p.Faction.HostileTo(Faction.OfPlayer))
+			// A pawn with no faction is not hostile.
+			if (!p.Spawned || (p.Faction != null && p.Faction.HostileTo(Faction.OfPlayer)))
 			{
 				return false;
 			}

@@ -75,7 +75,9 @@ namespace LostForest
                     pawn.stances.SetStance(new Stance_Cooldown((int)(verb_LFBeatFire.verbProps.defaultCooldownTime * 60), TargetFire, verb_LFBeatFire));
                 }
             };
-            newToil.defaultCompleteMode = ToilCompleteMode.Instant;
+            // Each pass takes a tick, so a busy pawn beside the fire waits out its cooldown.
+            newToil.defaultCompleteMode = ToilCompleteMode.Delay;
+            newToil.defaultDuration = 1;
             yield return newToil;
             yield return Toils_Jump.Jump(gotoToil);
         }

@@ -36,8 +36,8 @@ namespace LostForest
 			this.FailOnDespawnedNullOrForbidden(TargetIndex.A);
 			this.FailOnDowned(TargetIndex.A);
 			this.FailOnNotCasualInterruptible(TargetIndex.A);
-			// The job fails as soon as the patient has no old wounds left, which is what ends the
-			// loop started by the jump at the end.
+			// The job fails as soon as the patient has no old wounds left by other means; the pass
+			// that removes the last one ends the loop started by the jump at the end as succeeded.
 			base.AddFailCondition(() => !AI.NPC_HasOldWounds(Patient));
 			this.FailOnAggroMentalState(TargetIndex.A);
 			// A pawn healing itself stands on its own cell; touching is only possible with another
@@ -87,7 +87,8 @@ namespace LostForest
 						if (injury != null && injury.IsPermanent())
 						{
 							Patient.health.RemoveHediff(injury);
-							pawn.jobs.EndCurrentJob(JobCondition.Succeeded);
+							if (!AI.NPC_HasOldWounds(Patient))
+								pawn.jobs.EndCurrentJob(JobCondition.Succeeded);
 							Messages.Message
 							(
 								"MSG_FoxianHealingSucceeded".Translate(Patient, pawn),

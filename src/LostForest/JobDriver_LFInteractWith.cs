@@ -45,8 +45,7 @@ namespace LostForest {
 			return false;
 		}
 		public override bool TryMakePreToilReservations(bool errorOnFailed) {
-			pawn.Reserve(job.GetTarget(TargetIndex.A), job, 1, -1, null, errorOnFailed);
-			return true;
+			return pawn.Reserve(job.GetTarget(TargetIndex.A), job, 1, -1, null, errorOnFailed);
 		}
 		protected override IEnumerable<Toil> MakeNewToils() {
 			this.FailOnDespawnedNullOrForbidden(TargetIndex.A);
