@@ -16,9 +16,8 @@ namespace LF_HarmonyPatche
 		/// </summary>
 		private static bool Prefix(Pawn humanlike, Pawn animal, float baseChance, bool __result)
 		{
-			bool flag = LostForestSettings.DisallowPostBondRelation || CommonData.NoBondDefs.Any((ThingDef x) => x == animal.def);
 			bool result;
-			if (flag)
+			if (LostForestSettings.DisallowPostBondRelation || CommonData.NoBondDefs.Any((ThingDef x) => x == animal.def))
 			{
 				__result = false;
 				result = false;

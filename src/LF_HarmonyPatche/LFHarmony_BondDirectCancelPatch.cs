@@ -15,9 +15,8 @@ namespace LF_HarmonyPatche
 		/// </summary>
 		private static bool Prefix(PawnRelationDef def, Pawn otherPawn, Pawn ___pawn)
 		{
-			bool flag = def == PawnRelationDefOf.Bond && CommonData.NoBondDefs.Any((ThingDef x) => x == ___pawn.def);
 			bool result;
-			if (flag)
+			if (def == PawnRelationDefOf.Bond && CommonData.NoBondDefs.Any((ThingDef x) => x == ___pawn.def))
 			{
 				Log.Message("Cannot add direct bond relation with " + ___pawn.Label, false);
 				result = false;

@@ -19,8 +19,7 @@ namespace LF_HarmonyPatche
 		private static void Postfix(Pawn butcher, float efficiency, Corpse __instance)
 		{
 			// Only logs; the butcher products are not altered.
-			bool flag = CommonData.ButcherWorseDefs.Any((ThingDef x) => x == __instance.InnerPawn.def);
-			if (flag)
+			if (CommonData.ButcherWorseDefs.Any((ThingDef x) => x == __instance.InnerPawn.def))
 			{
 				Log.Message(string.Concat(new object[]
 				{

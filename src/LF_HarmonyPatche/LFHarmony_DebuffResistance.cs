@@ -28,40 +28,34 @@ namespace LF_HarmonyPatche
 		// null pawn always falls through to the original.
 		private static bool Prefix(Pawn ___pawn, Hediff hediff, BodyPartRecord part = null, DamageInfo? dinfo = null, DamageWorker.DamageResult result = null)
 		{
-			bool flag = ___pawn == null;
-			bool result2;
-			if (flag)
+			bool runOriginal;
+			if (___pawn == null)
 			{
-				result2 = true;
+				runOriginal = true;
 			}
 			else
 			{
-				bool flag2 = LFHarmony_DebuffResistance.HasResistFor(___pawn, hediff, part, dinfo, result);
-				if (flag2)
+				if (LFHarmony_DebuffResistance.HasResistFor(___pawn, hediff, part, dinfo, result))
 				{
 					// IGNImode only controls the log line; the block happens either way.
-					bool iGNImode = LostForestSettings.IGNImode;
-					if (iGNImode)
+					if (LostForestSettings.IGNImode)
 					{
 						Log.Message(___pawn.Label + "に" + hediff.Label + "の状態異常は効かない", false);
 					}
-					result2 = false;
-					return result2;
+					return false;
 				}
-				result2 = true;
+				runOriginal = true;
 			}
-			return result2;
+			return runOriginal;
 		}
 
 		// Only LF_Dragonia resists. Missing parts, implants, added parts, listed injuries, listed
 		// add-on hediffs and the flesh cases below still apply.
 		private static bool HasResistFor(Pawn pawn, Hediff hediff, BodyPartRecord part = null, DamageInfo? dinfo = null, DamageWorker.DamageResult result = null)
 		{
-			bool flag = pawn.def == LFDefOf.LF_Dragonia;
-			if (flag)
+			if (pawn.def == LFDefOf.LF_Dragonia)
 			{
-				bool flag2 = !(hediff is Hediff_MissingPart) && !(hediff is Hediff_Implant) && !(hediff is Hediff_AddedPart) && !LFHarmony_DebuffResistance.CommonInjuries.Any((HediffDef x) => x == hediff.def) && !LFHarmony_DebuffResistance.PlayerFactionHediffs.Any((HediffDef x) => x == hediff.def) && !LFHarmony_DebuffResistance.FleshHediffAllowedFor(pawn, hediff);
-				if (flag2)
+				if (!(hediff is Hediff_MissingPart) && !(hediff is Hediff_Implant) && !(hediff is Hediff_AddedPart) && !LFHarmony_DebuffResistance.CommonInjuries.Any((HediffDef x) => x == hediff.def) && !LFHarmony_DebuffResistance.PlayerFactionHediffs.Any((HediffDef x) => x == hediff.def) && !LFHarmony_DebuffResistance.FleshHediffAllowedFor(pawn, hediff))
 				{
 					return true;
 				}
@@ -75,41 +69,37 @@ namespace LF_HarmonyPatche
 		private static bool FleshHediffAllowedFor(Pawn pawn, Hediff hediff)
 		{
 			bool result;
-			bool isFlesh = pawn.RaceProps.IsFlesh;
-			if (isFlesh)
+			if (pawn.RaceProps.IsFlesh)
 			{
-				bool flag = hediff.def == HediffDefOf.Anesthetic;
-				if (flag)
+				bool anestheticAllowed = hediff.def == HediffDefOf.Anesthetic;
+				if (anestheticAllowed)
 				{
-					flag = (pawn.Faction != null && pawn.Faction.IsPlayer && pawn.CurJob != null && pawn.CurJobDef == JobDefOf.LayDown && (pawn.jobs.posture == PawnPosture.LayingInBed || pawn.jobs.posture == PawnPosture.LayingOnGroundNormal));
+					anestheticAllowed = (pawn.Faction != null && pawn.Faction.IsPlayer && pawn.CurJob != null && pawn.CurJobDef == JobDefOf.LayDown && (pawn.jobs.posture == PawnPosture.LayingInBed || pawn.jobs.posture == PawnPosture.LayingOnGroundNormal));
 				}
-				bool flag2 = hediff.def == HediffDefOf.BloodLoss;
-				if (flag2)
+				bool bloodLossAllowed = hediff.def == HediffDefOf.BloodLoss;
+				if (bloodLossAllowed)
 				{
 					HediffSet hediffSet = pawn.health.hediffSet;
 					// A null hediff set makes the lifted comparison false, so blood loss is then
 					// blocked.
-					flag2 = (((hediffSet != null) ? new float?(hediffSet.BleedRateTotal) : default(float?)) >= 0.1f);
+					bloodLossAllowed = (((hediffSet != null) ? new float?(hediffSet.BleedRateTotal) : default(float?)) >= 0.1f);
 				}
-				bool flag3 = hediff.def == HediffDefOf.Malnutrition;
-				if (flag3)
+				bool malnutritionAllowed = hediff.def == HediffDefOf.Malnutrition;
+				if (malnutritionAllowed)
 				{
 					Pawn_NeedsTracker needs = pawn.needs;
-					bool flag4;
 					if (needs == null)
 					{
-						flag4 = false;
+						malnutritionAllowed = false;
 					}
 					else
 					{
 						float? curLevel = needs.food?.CurLevel;
 						// A missing food need counts as not starving, so malnutrition is blocked.
-						bool flag5 = curLevel == null ? false : curLevel.GetValueOrDefault() <= 0f;
-						flag4 = flag5;
+						malnutritionAllowed = curLevel == null ? false : curLevel.GetValueOrDefault() <= 0f;
 					}
-					flag3 = flag4;
 				}
-				result = (flag || flag2 || flag3);
+				result = (anestheticAllowed || bloodLossAllowed || malnutritionAllowed);
 			}
 			else
 			{

@@ -15,8 +15,7 @@ namespace LF_HarmonyPatche
 		private static void Postfix(ref AcceptanceReport __result, Thing t)
 		{
 			Pawn pawn = t as Pawn;
-			bool flag = __result.Accepted && pawn != null && pawn.def.tradeTags != null && pawn.def.tradeTags.Any((string x) => x == "LF_Beastian");
-			if (flag)
+			if (__result.Accepted && pawn != null && pawn.def.tradeTags != null && pawn.def.tradeTags.Any((string x) => x == "LF_Beastian"))
 			{
 				__result = false;
 			}

@@ -22,9 +22,8 @@ namespace LF_HarmonyPatche
 		{
 			// Skipping the spawn means the pawn is never placed on the map. Only pawns are
 			// checked, with their location and map passed in.
-			bool flag = newThing is Pawn && LF_WorldManager.UniqueSpawnForbidden(newThing.def, newThing, new IntVec3?(loc), map);
 			bool result;
-			if (flag)
+			if (newThing is Pawn && LF_WorldManager.UniqueSpawnForbidden(newThing.def, newThing, new IntVec3?(loc), map))
 			{
 				Log.Message(newThing.Label + "'s spawn is forbidden.", false);
 				result = false;

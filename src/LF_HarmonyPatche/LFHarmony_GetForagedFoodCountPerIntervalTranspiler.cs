@@ -24,7 +24,7 @@ namespace LF_HarmonyPatche
 		private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
 		{
 			List<CodeInstruction> list = instructions.ToList<CodeInstruction>();
-			int num = 0;
+			int insertIndex = 0;
 			for (int i = 0; i < list.Count - 6; i++)
 			{
 				// Anchors just before the sequence that copies local 1 into local 3 and then
@@ -33,16 +33,15 @@ namespace LF_HarmonyPatche
 				bool flag = list[i].opcode == OpCodes.Ldloc_1 && list[i + 1].opcode == OpCodes.Stloc_3 && list[i + 2].opcode == OpCodes.Ldloc_1 && list[i + 3].opcode == OpCodes.Ldc_R4 && list[i + 4].opcode == OpCodes.Div && list[i + 5].opcode == OpCodes.Stloc_1 && list[i + 6].opcode == OpCodes.Ldarg_3;
 				if (flag)
 				{
-					num = i;
+					insertIndex = i;
 					break;
 				}
 			}
-			bool flag2 = num > 0;
-			if (flag2)
+			if (insertIndex > 0)
 			{
 				// Passes pawns, explanation (arg 3), the running total (local 1) and the flag
 				// (local 2) by reference. Changing the original's local layout breaks this.
-				list.InsertRange(num, new List<CodeInstruction>
+				list.InsertRange(insertIndex, new List<CodeInstruction>
 				{
 					new CodeInstruction(OpCodes.Ldarg_0, null),
 					new CodeInstruction(OpCodes.Ldarga, 3),
@@ -60,30 +59,27 @@ namespace LF_HarmonyPatche
 
 		// Adds each pawn's ExtraForage to the total and sets the flag when it is positive. For
 		// example, two pawns with 0.5 add 1.0. Zero or negative bonuses are ignored.
-		private static void LFGetForagedFoodCountPerIntervalPatch(List<Pawn> pawns, ref StringBuilder explanation, ref float num2, ref bool flag)
+		private static void LFGetForagedFoodCountPerIntervalPatch(List<Pawn> pawns, ref StringBuilder explanation, ref float foodCount, ref bool bonusAdded)
 		{
 			int i = 0;
 			int count = pawns.Count;
 			while (i < count)
 			{
 				Pawn pawn = pawns[i];
-				float num3 = 0f;
+				float extraForage = 0f;
 				CompLFCaravanBonus comp;
-				bool flag2 = (comp = pawn.GetComp<CompLFCaravanBonus>()) != null;
-				if (flag2)
+				if ((comp = pawn.GetComp<CompLFCaravanBonus>()) != null)
 				{
-					num3 = comp.Props.ExtraForage;
+					extraForage = comp.Props.ExtraForage;
 				}
-				bool flag3 = num3 > 0f;
-				if (flag3)
+				if (extraForage > 0f)
 				{
-					num2 += num3;
-					flag = true;
-					bool flag4 = explanation != null;
-					if (flag4)
+					foodCount += extraForage;
+					bonusAdded = true;
+					if (explanation != null)
 					{
 						explanation.AppendLine();
-						explanation.Append("  - " + pawn.LabelShortCap + ": +" + num3.ToString("0.##"));
+						explanation.Append("  - " + pawn.LabelShortCap + ": +" + extraForage.ToString("0.##"));
 					}
 				}
 				i++;

@@ -68,9 +68,9 @@ namespace LF_HarmonyPatche
 	{
 		private static bool Prefix(Building culprit)
 		{
-			Map arg = culprit.Map;
+			Map map = culprit.Map;
 			PowerNet powerNet = culprit.PowerComp.PowerNet;
-			bool flag = false;
+			bool preventorFound = false;
 			string SCPreventorLabel = null;
 			CompPowerBattery compPowerBattery = null;
 			CompPower compPower = null;
@@ -81,24 +81,23 @@ namespace LF_HarmonyPatche
 			if (powerNet.batteryComps.Any((CompPowerBattery x) => x.parent.def == LFDefOf.LF_AlchemicBattery))
 			{
 				compPowerBattery = powerNet.batteryComps.Find((CompPowerBattery x) => x.parent.def == LFDefOf.LF_AlchemicBattery);
-				flag = true;
+				preventorFound = true;
 				SCPreventorLabel = compPowerBattery.parent.def.label;
 			}
 			else if (powerNet.transmitters.Any((CompPower x) => x.parent.def == LFDefOf.LF_AlchemyCore))
 			{
 				compPower = powerNet.transmitters.Find((CompPower x) => x.parent.def == LFDefOf.LF_AlchemyCore);
-				flag = true;
+				preventorFound = true;
 				SCPreventorLabel = compPower.parent.def.label;
 			}
-			if (flag)
+			if (preventorFound)
 			{
 				float powerLeak = 0f;
 				float radius = 0f;
 				bool chainReaction = false;
 				// With no battery above 20 Wd there is nothing to discharge, so the letter uses
 				// the fire wording even though no explosion or fire is spawned here.
-				bool flag2 = powerNet.batteryComps.Any((CompPowerBattery x) => x.StoredEnergy > 20f);
-				if (flag2)
+				if (powerNet.batteryComps.Any((CompPowerBattery x) => x.StoredEnergy > 20f))
 				{
 					powerLeak = 0f;
 					if (powerNet.transmitters.Any((CompPower x) => x.parent.def == LFDefOf.LF_AlchemyCore))
@@ -109,13 +108,13 @@ namespace LF_HarmonyPatche
 					}
 					for (int i = 0; i < powerNet.batteryComps.Count; i++)
 					{
-						CompPowerBattery compPowerBattery2 = powerNet.batteryComps[i];
+						CompPowerBattery battery = powerNet.batteryComps[i];
 						// Alchemic batteries are skipped, so they keep their charge and later
 						// receive the leak.
-						if (compPowerBattery2.parent.def != LFDefOf.LF_AlchemicBattery)
+						if (battery.parent.def != LFDefOf.LF_AlchemicBattery)
 						{
-							powerLeak += compPowerBattery2.StoredEnergy * dischargeRate;
-							compPowerBattery2.DrawPower(compPowerBattery2.StoredEnergy * dischargeRate);
+							powerLeak += battery.StoredEnergy * dischargeRate;
+							battery.DrawPower(battery.StoredEnergy * dischargeRate);
 						}
 					}
 					// Radius only sizes the letter text; e.g. 10000 Wd leaked gives sqrt 100 *
@@ -182,7 +181,7 @@ namespace LF_HarmonyPatche
 					stringBuilder.AppendLine();
 					stringBuilder.Append("SCPEffectAbsorptionAllLeakedEnergy".Translate(LFDefOf.LF_AlchemicBattery.label, powerLeak.ToString("F0")));
 				}
-				Find.LetterStack.ReceiveLetter("LetterLabelShortCircuit".Translate(), stringBuilder.ToString(), LetterDefOf.NegativeEvent, new TargetInfo(culprit.Position, arg, false), null);
+				Find.LetterStack.ReceiveLetter("LetterLabelShortCircuit".Translate(), stringBuilder.ToString(), LetterDefOf.NegativeEvent, new TargetInfo(culprit.Position, map, false), null);
 				// Returning false skips the vanilla short circuit entirely, so no explosion or
 				// fire occurs.
 				return false;

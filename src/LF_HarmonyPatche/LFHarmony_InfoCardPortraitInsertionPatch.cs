@@ -17,9 +17,8 @@ namespace LF_HarmonyPatche
 		private static bool Prefix(Rect cardRect, Dialog_InfoCard __instance, Thing ___thing)
 		{
 			Pawn pawn = ___thing as Pawn;
-			bool flag = pawn == null;
 			bool result;
-			if (flag)
+			if (pawn == null)
 			{
 				result = true;
 			}
@@ -27,8 +26,7 @@ namespace LF_HarmonyPatche
 			{
 				// Portraits are matched by the pawn kind's defName. Only the first match is used.
 				LFICPData lficpdata = LFICPortrait.Portraits.Find((LFICPData x) => x.key == pawn.kindDef.defName);
-				bool flag2 = lficpdata != null;
-				if (flag2)
+				if (lficpdata != null)
 				{
 					Rect position = cardRect.AtZero();
 					position.width = 384f;

@@ -22,22 +22,20 @@ namespace LF_HarmonyPatche
 		private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
 		{
 			List<CodeInstruction> list = instructions.ToList<CodeInstruction>();
-			int num = 0;
+			int insertIndex = 0;
 			for (int i = 0; i < list.Count - 3; i++)
 			{
 				// Matches BodySize times a constant stored into local 0. The call goes right after
 				// that store, so the extra capacity adds to the body-size-based value.
-				bool flag = list[i].opcode == OpCodes.Callvirt && (MethodInfo)list[i].operand == typeof(Pawn).GetMethod("get_BodySize") && list[i + 1].opcode == OpCodes.Ldc_R4 && list[i + 2].opcode == OpCodes.Mul && list[i + 3].opcode == OpCodes.Stloc_0;
-				if (flag)
+				if (list[i].opcode == OpCodes.Callvirt && (MethodInfo)list[i].operand == typeof(Pawn).GetMethod("get_BodySize") && list[i + 1].opcode == OpCodes.Ldc_R4 && list[i + 2].opcode == OpCodes.Mul && list[i + 3].opcode == OpCodes.Stloc_0)
 				{
-					num = i + 4;
+					insertIndex = i + 4;
 					break;
 				}
 			}
-			bool flag2 = num > 0;
-			if (flag2)
+			if (insertIndex > 0)
 			{
-				list.InsertRange(num, new List<CodeInstruction>
+				list.InsertRange(insertIndex, new List<CodeInstruction>
 				{
 					new CodeInstruction(OpCodes.Ldarg_0, null),
 					new CodeInstruction(OpCodes.Ldarga, 1),
@@ -53,13 +51,12 @@ namespace LF_HarmonyPatche
 		}
 
 		// Adds ExtraMassCap only when positive. Explanation is passed in but left unchanged.
-		private static void LFMassUtilityCapacityPatch(Pawn p, ref StringBuilder explanation, ref float num)
+		private static void LFMassUtilityCapacityPatch(Pawn p, ref StringBuilder explanation, ref float capacity)
 		{
 			CompLFCaravanBonus comp = p.GetComp<CompLFCaravanBonus>();
-			CompLFCaravanBonus compLFCaravanBonus = comp;
-			if (compLFCaravanBonus != null && compLFCaravanBonus.Props.ExtraMassCap > 0f)
+			if (comp != null && comp.Props.ExtraMassCap > 0f)
 			{
-				num += compLFCaravanBonus.Props.ExtraMassCap;
+				capacity += comp.Props.ExtraMassCap;
 			}
 		}
 	}

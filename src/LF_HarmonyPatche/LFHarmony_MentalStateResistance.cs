@@ -16,19 +16,16 @@ namespace LF_HarmonyPatche
 		/// </summary>
 		private static bool Prefix(Pawn ___pawn, MentalStateDef stateDef, string reason = null, bool forceWake = false, bool causedByMood = false, Pawn otherPawn = null, bool transitionSilently = false)
 		{
-			bool flag = ___pawn == null;
 			bool result;
-			if (flag)
+			if (___pawn == null)
 			{
 				result = true;
 			}
 			else
 			{
-				bool flag2 = ___pawn.def == LFDefOf.LF_Dragonia;
-				if (flag2)
+				if (___pawn.def == LFDefOf.LF_Dragonia)
 				{
-					bool iGNImode = LostForestSettings.IGNImode;
-					if (iGNImode)
+					if (LostForestSettings.IGNImode)
 					{
 						Log.Message(___pawn.Label + "に精神異常は効かない", false);
 					}

@@ -17,46 +17,41 @@ namespace LF_HarmonyPatche
 		/// </summary>
 		private static void Postfix(ref IEnumerable<Gizmo> __result, Pawn __instance)
 		{
-			bool flag = __result == null;
-			if (!flag)
+			if (__result != null)
 			{
 				// The original result is materialised once so extra gizmos can be added to it; any
 				// comp missing from this list never shows its buttons.
 				List<Gizmo> list = __result.ToList<Gizmo>();
 				CompLFGeneralPawnComp compLFGeneralPawnComp = __instance.TryGetComp<CompLFGeneralPawnComp>();
-				bool flag2 = compLFGeneralPawnComp != null;
-				if (flag2)
+				if (compLFGeneralPawnComp != null)
 				{
-					foreach (Gizmo item in compLFGeneralPawnComp.CompGetGizmosExtra())
+					foreach (Gizmo gizmo in compLFGeneralPawnComp.CompGetGizmosExtra())
 					{
-						list.Add(item);
+						list.Add(gizmo);
 					}
 				}
 				CompLFFirstAidMastery compLFFirstAidMastery = __instance.TryGetComp<CompLFFirstAidMastery>();
-				bool flag3 = compLFFirstAidMastery != null;
-				if (flag3)
+				if (compLFFirstAidMastery != null)
 				{
-					foreach (Gizmo item2 in compLFFirstAidMastery.CompGetGizmosExtra())
+					foreach (Gizmo gizmo in compLFFirstAidMastery.CompGetGizmosExtra())
 					{
-						list.Add(item2);
+						list.Add(gizmo);
 					}
 				}
 				CompLFPureBloodOfAzureDrarr compLFPureBloodOfAzureDrarr = __instance.TryGetComp<CompLFPureBloodOfAzureDrarr>();
-				bool flag4 = compLFPureBloodOfAzureDrarr != null;
-				if (flag4)
+				if (compLFPureBloodOfAzureDrarr != null)
 				{
-					foreach (Gizmo item3 in compLFPureBloodOfAzureDrarr.CompGetGizmosExtra())
+					foreach (Gizmo gizmo in compLFPureBloodOfAzureDrarr.CompGetGizmosExtra())
 					{
-						list.Add(item3);
+						list.Add(gizmo);
 					}
 				}
 				CompLFPredatorBeastWarrior compLFPredatorBeastWarrior = __instance.TryGetComp<CompLFPredatorBeastWarrior>();
-				bool flag5 = compLFPredatorBeastWarrior != null;
-				if (flag5)
+				if (compLFPredatorBeastWarrior != null)
 				{
-					foreach (Gizmo item4 in compLFPredatorBeastWarrior.CompGetGizmosExtra())
+					foreach (Gizmo gizmo in compLFPredatorBeastWarrior.CompGetGizmosExtra())
 					{
-						list.Add(item4);
+						list.Add(gizmo);
 					}
 				}
 				__result = list;

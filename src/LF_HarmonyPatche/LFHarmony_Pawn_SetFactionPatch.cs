@@ -18,8 +18,7 @@ namespace LF_HarmonyPatche
 		{
 			// Animals over the join limit keep their current faction. The change is made by
 			// rewriting newFaction rather than skipping SetFaction, so the original still runs.
-			bool flag = newFaction == Faction.OfPlayer && __instance.RaceProps.Animal && LF_WorldManager.JoinLimitIsOver(__instance);
-			if (flag)
+			if (newFaction == Faction.OfPlayer && __instance.RaceProps.Animal && LF_WorldManager.JoinLimitIsOver(__instance))
 			{
 				Log.Message(__instance.Label + " cannot join player faction any more.", false);
 				newFaction = __instance.Faction;

@@ -15,25 +15,23 @@ namespace LF_HarmonyPatche
 		private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
 		{
 			List<CodeInstruction> list = instructions.ToList<CodeInstruction>();
-			int num = 0;
+			int insertIndex = 0;
 			for (int i = 0; i < list.Count; i++)
 			{
 				// Finds the first ret preceded by ldnull, with a call at i-3 and an ldsfld at i-4.
 				// The i-1 to i-4 lookbacks assume no match happens before index 4. The filter call
 				// goes in front of that ldsfld.
-				bool flag = list[i].opcode == OpCodes.Ret && list[i - 1].opcode == OpCodes.Ldnull && list[i - 3].opcode == OpCodes.Call && list[i - 4].opcode == OpCodes.Ldsfld;
-				if (flag)
+				if (list[i].opcode == OpCodes.Ret && list[i - 1].opcode == OpCodes.Ldnull && list[i - 3].opcode == OpCodes.Call && list[i - 4].opcode == OpCodes.Ldsfld)
 				{
-					num = i - 4;
+					insertIndex = i - 4;
 					break;
 				}
 			}
 			// An index of 0 means no match, and the method is then left unpatched with only a
 			// warning.
-			bool flag2 = num > 0;
-			if (flag2)
+			if (insertIndex > 0)
 			{
-				list.InsertRange(num, new CodeInstruction[]
+				list.InsertRange(insertIndex, new CodeInstruction[]
 				{
 					new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(LFHarmony_SlaughtererFindAnimalTranspiler), "LFSlaughtererFindAnimalPatch", null, null))
 				});
@@ -52,11 +50,11 @@ namespace LF_HarmonyPatche
 		private static void LFSlaughtererFindAnimalPatch()
 		{
 			Traverse traverse = Traverse.Create(typeof(SlaughtererMentalStateUtility)).Field("tmpAnimals");
-			List<Pawn> value = traverse.GetValue<List<Pawn>>();
-			List<Pawn> value2 = (from x in value
+			List<Pawn> tmpAnimals = traverse.GetValue<List<Pawn>>();
+			List<Pawn> allowedAnimals = (from x in tmpAnimals
 			where !CommonData.SlaughtererAvoidDefs.Any((PawnKindDef y) => y == x.kindDef)
 			select x).ToList<Pawn>();
-			traverse.SetValue(value2);
+			traverse.SetValue(allowedAnimals);
 		}
 	}
 }

@@ -17,20 +17,17 @@ namespace LF_HarmonyPatche
 		private static bool Prefix(DamageInfo dinfo, StunHandler __instance)
 		{
 			Pawn pawn = __instance.parent as Pawn;
-			bool flag = pawn == null;
 			bool result;
-			if (flag)
+			if (pawn == null)
 			{
 				result = true;
 			}
 			else
 			{
 				// Perfect-resist defs always skip the stun.
-				bool flag2 = CommonData.StunPerfectResistDefs.Any((ThingDef x) => x == pawn.def);
-				if (flag2)
+				if (CommonData.StunPerfectResistDefs.Any((ThingDef x) => x == pawn.def))
 				{
-					bool iGNImode = LostForestSettings.IGNImode;
-					if (iGNImode)
+					if (LostForestSettings.IGNImode)
 					{
 						Log.Message(pawn.Label + "にスタンは効かない", false);
 					}
@@ -40,11 +37,9 @@ namespace LF_HarmonyPatche
 				{
 					// Half-resist defs skip it on a 50% roll per damage event, so two hits give
 					// about a 25% chance that both stun.
-					bool flag3 = CommonData.StunHalfResistDefs.Any((ThingDef x) => x == pawn.def) && Rand.Chance(0.5f);
-					if (flag3)
+					if (CommonData.StunHalfResistDefs.Any((ThingDef x) => x == pawn.def) && Rand.Chance(0.5f))
 					{
-						bool iGNImode2 = LostForestSettings.IGNImode;
-						if (iGNImode2)
+						if (LostForestSettings.IGNImode)
 						{
 							Log.Message(pawn.Label + "にスタンは効かない", false);
 						}
@@ -54,11 +49,9 @@ namespace LF_HarmonyPatche
 					{
 						// Adrenaline bursters are immune only while Hed_LFAdrenalineBurst is
 						// present; without it the stun proceeds.
-						bool flag4 = CommonData.AdrenalineBursterDefs.Any((ThingDef x) => x == pawn.def) && pawn.health.hediffSet != null && pawn.health.hediffSet.HasHediff(LFHediffDefOf.Hed_LFAdrenalineBurst, false);
-						if (flag4)
+						if (CommonData.AdrenalineBursterDefs.Any((ThingDef x) => x == pawn.def) && pawn.health.hediffSet != null && pawn.health.hediffSet.HasHediff(LFHediffDefOf.Hed_LFAdrenalineBurst, false))
 						{
-							bool iGNImode3 = LostForestSettings.IGNImode;
-							if (iGNImode3)
+							if (LostForestSettings.IGNImode)
 							{
 								Log.Message(pawn.Label + "にスタンは効かない", false);
 							}

@@ -18,18 +18,15 @@ namespace LF_HarmonyPatche
 		// animal becomes untameable.
 		private static void Postfix(Pawn pawn, ref bool __result)
 		{
-			bool result = __result;
-			if (result)
+			if (__result)
 			{
-				bool flag = LF_WorldManager.JoinLimitIsOver(pawn);
-				if (flag)
+				if (LF_WorldManager.JoinLimitIsOver(pawn))
 				{
 					__result = false;
 				}
 				else
 				{
-					bool flag2 = CommonData.DragoniaDefs.Any((ThingDef x) => x == pawn.def);
-					if (flag2)
+					if (CommonData.DragoniaDefs.Any((ThingDef x) => x == pawn.def))
 					{
 						__result = false;
 					}

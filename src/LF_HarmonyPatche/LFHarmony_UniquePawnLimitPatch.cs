@@ -20,11 +20,9 @@ namespace LF_HarmonyPatche
 			// Always returns true, so generation is never blocked here; this only logs.
 			// LF_Dragonia gets the "unique" message, and other forbidden defs get the "prohibited"
 			// one.
-			bool flag = !(def == LFDefOf.LF_Dragonia) || !LF_WorldManager.UniqueSpawnForbidden(def, null, null, null);
-			if (flag)
+			if (def != LFDefOf.LF_Dragonia || !LF_WorldManager.UniqueSpawnForbidden(def, null, null, null))
 			{
-				bool flag2 = LF_WorldManager.UniqueSpawnForbidden(def, null, null, null);
-				if (flag2)
+				if (LF_WorldManager.UniqueSpawnForbidden(def, null, null, null))
 				{
 					Log.Message("Generation of new " + def.defName + " is prohibited.", false);
 				}
