@@ -184,8 +184,7 @@ namespace LostForest
             {
                 // The filter must hold an entry for every fuel's def name, because First throws
                 // when nothing matches.
-                var flag = refuelable.filter.First((ThingFilterForLantern x) => x.thingDef == pair.Key.defName).Allowed;
-                if (!flag) continue;
+                if (!refuelable.filter.First((ThingFilterForLantern x) => x.thingDef == pair.Key.defName).Allowed) continue;
                 Predicate<Thing> validator = delegate (Thing x)
                 {
                     return !x.IsForbidden(pawn) && pawn.CanReserve(x, 1, -1, null, false);
@@ -216,8 +215,8 @@ namespace LostForest
             {
                 // Units needed to fill up, rounded up: cap 100, current 35 and 20 fuel per unit
                 // give 65 / 20 = 3.25, so 4; with a stack of 3, the result is 3.
-                int num = Mathf.CeilToInt((src.data.fuelCap - src.curFuel) / fuelData.Value);
-                return ConsiderStackCount ? Math.Min(fuel.stackCount, num) : num;
+                int count = Mathf.CeilToInt((src.data.fuelCap - src.curFuel) / fuelData.Value);
+                return ConsiderStackCount ? Math.Min(fuel.stackCount, count) : count;
             }
             Log.ErrorOnce("fuel's efficiency must be bigger than 0f.", 0);
             // Returns 1 so callers still get a usable count.

@@ -41,67 +41,67 @@ namespace LostForest
 			if (compNonPowerTempControl.Props.IsHeater)
             {
 				float t = base.AmbientTemperature;
-				float num;
+				float efficiency;
 				// Heater efficiency is 1 below 20 degrees, 0 above 120 and linear between, so an
 				// ambient 70 degrees gives 0.5.
 				if (t < 20f)
 				{
-					num = 1f;
+					efficiency = 1f;
 				}
 				else if (t > 120f)
 				{
-					num = 0f;
+					efficiency = 0f;
 				}
 				else
 				{
-					num = Mathf.InverseLerp(120f, 20f, t);
+					efficiency = Mathf.InverseLerp(120f, 20f, t);
 				}
 				// With the default 12 energy and efficiency 0.5, this is 12 x 0.5 x 4.1666665 = 25
 				// energy for this rare tick.
-				float num2 = compNonPowerTempControl.Props.energyPerSecond * num * 4.1666665f;
-				float num3 = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, num2, compNonPowerTempControl.targetTemperature);
+				float energy = compNonPowerTempControl.Props.energyPerSecond * efficiency * 4.1666665f;
+				float tempChange = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, energy, compNonPowerTempControl.targetTemperature);
 				// Any change that is not about zero is applied to the whole room group and marks
 				// the device as working; no change leaves it idle.
-				bool flag = !Mathf.Approximately(num3, 0f);
-				if (flag)
+				bool working = !Mathf.Approximately(tempChange, 0f);
+				if (working)
 				{
-					this.GetRoomGroup().Temperature += num3;
+					this.GetRoomGroup().Temperature += tempChange;
 				}
-				compNonPowerTempControl.operatingAtHighPower = flag;
+				compNonPowerTempControl.operatingAtHighPower = working;
 			}
 			else
             {
-				bool flag2 = false;
-				float t2 = base.AmbientTemperature;
-				float num4;
+				bool working = false;
+				float t = base.AmbientTemperature;
+				float coldness;
 				// Cooler efficiency runs from 1 at 20 degrees or warmer down to about 0.23 at -80
-				// or colder. num4 rises from 0 to 1 and is scaled by 0.7692308 before being
-				// subtracted; at -30 degrees num4 is 0.5 and num5 is about 0.615.
-				if (t2 < -80f)
+				// or colder. coldness rises from 0 to 1 and is scaled by 0.7692308 before being
+				// subtracted; at -30 degrees coldness is 0.5 and efficiency is about 0.615.
+				if (t < -80f)
 				{
-					num4 = 1f;
+					coldness = 1f;
 				}
-				else if (t2 > 20f)
+				else if (t > 20f)
 				{
-					num4 = 0f;
+					coldness = 0f;
 				}
 				else
 				{
-					num4 = Mathf.InverseLerp(20f, -80f, t2);
+					coldness = Mathf.InverseLerp(20f, -80f, t);
 				}
-				float num5 = 1f - num4 * 0.7692308f;
-				if (num5 < 0f)
+				float efficiency = 1f - coldness * 0.7692308f;
+				if (efficiency < 0f)
 				{
-					num5 = 0f;
+					efficiency = 0f;
 				}
-				float num6 = compNonPowerTempControl.Props.energyPerSecond * num5 * 4.1666665f;
-				float num7 = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, num6, compNonPowerTempControl.targetTemperature);
-				flag2 = !Mathf.Approximately(num7, 0f);
-				if (flag2)
+				float energy = compNonPowerTempControl.Props.energyPerSecond * efficiency * 4.1666665f;
+				float tempChange = GenTemperature.ControlTemperatureTempChange(base.Position, base.Map, energy, compNonPowerTempControl.targetTemperature);
+				working = !Mathf.Approximately(tempChange, 0f);
+				if (working)
 				{
-					this.GetRoomGroup().Temperature += num7;
+					this.GetRoomGroup().Temperature += tempChange;
 				}
-				compNonPowerTempControl.operatingAtHighPower = flag2;
+				compNonPowerTempControl.operatingAtHighPower = working;
 			}
 		}
 

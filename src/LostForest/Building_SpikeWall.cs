@@ -47,35 +47,35 @@ namespace LostForest
         /// </summary>
         protected float SpringChance(Pawn p)
         {
-            var num = 1f;
+            var chance = 1f;
             if (KnowsOfTrap(p))
             {
                 if (p.Faction == null)
                 {
                     if (p.RaceProps.Animal)
                     {
-                        num = 0.5f;
-                        num *= def.building.trapPeacefulWildAnimalsSpringChanceFactor;
+                        chance = 0.5f;
+                        chance *= def.building.trapPeacefulWildAnimalsSpringChanceFactor;
                     }
                     else
                     {
-                        num = 0.8f;
+                        chance = 0.8f;
                     }
                 }
                 else if (p.Faction == Faction)
                 {
-                    num = 0f;
+                    chance = 0f;
                 }
                 else
                 {
-                    num = 0f;
+                    chance = 0f;
                 }
             }
 
             // The result is scaled by the trap's and the pawn's spring stats, then clamped to [0,
             // 1].
-            num *= this.GetStatValue(StatDefOf.TrapSpringChance) * p.GetStatValue(StatDefOf.PawnTrapSpringChance);
-            return Mathf.Clamp01(num);
+            chance *= this.GetStatValue(StatDefOf.TrapSpringChance) * p.GetStatValue(StatDefOf.PawnTrapSpringChance);
+            return Mathf.Clamp01(chance);
         }
 
         /// <summary>
@@ -199,19 +199,19 @@ namespace LostForest
             // penetration at half the damage. For a stat of 20 and a factor of 1.1, that is 22
             // damage and 11 penetration.
             var statValue = this.GetStatValue(StatDefOf.TrapMeleeDamage);
-            var num = statValue * DamageRandomFactorRange.RandomInRange;
-            var amount = num * 0.5f;
-            var num2 = 0;
-            var info = new DamageInfo(DamageDefOf.Stab, num, amount, -1f, this);
-            var dinfo = p.TakeDamage(info);
-            if (num2 == 0)
+            var damage = statValue * DamageRandomFactorRange.RandomInRange;
+            var armorPenetration = damage * 0.5f;
+            var hitIndex = 0;
+            var info = new DamageInfo(DamageDefOf.Stab, damage, armorPenetration, -1f, this);
+            var damageResult = p.TakeDamage(info);
+            if (hitIndex == 0)
             {
                 var battleLogEntry_DamageTaken = new BattleLogEntry_DamageTaken(p, RulePackDefOf.DamageEvent_TrapSpike);
                 Find.BattleLog.Add(battleLogEntry_DamageTaken);
-                dinfo.AssociateWithLog(battleLogEntry_DamageTaken);
+                damageResult.AssociateWithLog(battleLogEntry_DamageTaken);
             }
 
-            num2++;
+            hitIndex++;
             // Each spring costs MaxHitPoints / 20, rounded up. For 300 max HP that is 15 per
             // spring, so 20 springs break it.
             HitPoints -= Mathf.CeilToInt(MaxHitPoints / GetEndurance());
@@ -233,20 +233,20 @@ namespace LostForest
             base.PostApplyDamage(dinfo, totalDamageDealt);
             // Retaliation happens only for non-ranged, non-explosive hits from an instigator that
             // is adjacent or inside, and never for self-damage.
-            var flag = dinfo.Instigator != null && dinfo.Instigator != this && !dinfo.Def.isRanged &&
+            var retaliate = dinfo.Instigator != null && dinfo.Instigator != this && !dinfo.Def.isRanged &&
                        !dinfo.Def.isExplosive && dinfo.Instigator.AdjacentTo8WayOrInside(this);
-            if (flag)
+            if (retaliate)
             {
                 // Reflected damage is 10% of the damage dealt times the trap's melee stat, capped
                 // at 80, with penetration of 15%. For 50 dealt and a stat of 10, that is 50
                 // damage, 7.5 penetration.
-                var val = totalDamageDealt * 0.1f * this.GetStatValue(StatDefOf.TrapMeleeDamage);
-                var num = Mathf.Min(80f, val);
-                var info = new DamageInfo(DamageDefOf.Stab, num, num * 0.15f, -dinfo.Angle, null, null, null, DamageInfo.SourceCategory.ThingOrUnknown, dinfo.Instigator);
-                var dinfo2 = dinfo.Instigator.TakeDamage(info);
+                var reflected = totalDamageDealt * 0.1f * this.GetStatValue(StatDefOf.TrapMeleeDamage);
+                var damage = Mathf.Min(80f, reflected);
+                var info = new DamageInfo(DamageDefOf.Stab, damage, damage * 0.15f, -dinfo.Angle, null, null, null, DamageInfo.SourceCategory.ThingOrUnknown, dinfo.Instigator);
+                var damageResult = dinfo.Instigator.TakeDamage(info);
                 var battleLogEntry_DamageTaken = new BattleLogEntry_DamageTaken(dinfo.Instigator as Pawn, RulePackDefOf.DamageEvent_TrapSpike);
                 Find.BattleLog.Add(battleLogEntry_DamageTaken);
-                dinfo2.AssociateWithLog(battleLogEntry_DamageTaken);
+                damageResult.AssociateWithLog(battleLogEntry_DamageTaken);
             }
         }
 

@@ -125,18 +125,18 @@ namespace LostForest
                                     // Only injuries that aren't permanent qualify, so scars are
                                     // never healed here.
                                     hediff_Injuries = from x in hediffset.hediffs where x as Hediff_Injury != null && !x.IsPermanent() select x as Hediff_Injury;
-                                    bool flag = false;
+                                    bool healed = false;
                                     if (hediff_Injuries.Any())
                                     {
                                         // One random injury heals by 0.1 per pass, so a pawn with
                                         // several wounds recovers over many passes.
                                         hediff_Injuries.RandomElement().Heal(0.1f);
-                                        flag = true;
+                                        healed = true;
                                     }
                                     // After a heal, full recovery is announced only when nothing
                                     // needs tending, no medical rest is wanted and no tended
                                     // injury is still healing.
-                                    if (flag && !pawn.health.HasHediffsNeedingTendByPlayer() && !HealthAIUtility.ShouldSeekMedicalRest(pawn) && !hediffset.HasTendedAndHealingInjury() && pawn.ShouldSendNotificationAbout())
+                                    if (healed && !pawn.health.HasHediffsNeedingTendByPlayer() && !HealthAIUtility.ShouldSeekMedicalRest(pawn) && !hediffset.HasTendedAndHealingInjury() && pawn.ShouldSendNotificationAbout())
                                     {
                                         Messages.Message("MessageFullyHealed".Translate(pawn.LabelCap, pawn), pawn, MessageTypeDefOf.PositiveEvent);
                                     }

@@ -44,27 +44,27 @@ namespace LostForest
         public override void PostSpawnSetup(bool respawningAfterLoad)
         {
             base.PostSpawnSetup(respawningAfterLoad);
-            float num;
+            float damageMin;
             Pawn exists = this.parent as Pawn;
             if (exists != null)
             {
-                num = DamageMinPawn;
+                damageMin = DamageMinPawn;
             }
             else
             {
-                num = DamageMinThing;
+                damageMin = DamageMinThing;
             }
             if (this.Props.LimitDamage > 0f)
             {
                 // A positive fixed cap wins over the rate; 0.05 on a pawn is raised to 0.1.
-                this.damageLimit = Mathf.Clamp(this.Props.LimitDamage, num, 99999f);
+                this.damageLimit = Mathf.Clamp(this.Props.LimitDamage, damageMin, 99999f);
             }
             else if (this.Props.LimitHPRate != DamageMinThing)
             {
                 // Reached when the rate isn't 1 (DamageMinThing equals 1). Max hit points 200 with
                 // rate 0.25 gives 50; the rate is held to 0.001 through 1, and things without hit
                 // points get -1.
-                this.damageLimit = (this.parent.def.useHitPoints ? Mathf.Max((float)this.parent.MaxHitPoints * Mathf.Clamp(this.Props.LimitHPRate, 0.001f, 1f), num) : -1f);
+                this.damageLimit = (this.parent.def.useHitPoints ? Mathf.Max(this.parent.MaxHitPoints * Mathf.Clamp(this.Props.LimitHPRate, 0.001f, 1f), damageMin) : -1f);
             }
             else
             {
@@ -73,7 +73,7 @@ namespace LostForest
             if (this.Props.ThreshDamage > 0f)
             {
                 // A positive threshold is clamped the same way as the fixed cap.
-                this.damageThresh = Mathf.Clamp(this.Props.ThreshDamage, num, 99999f);
+                this.damageThresh = Mathf.Clamp(this.Props.ThreshDamage, damageMin, 99999f);
                 return;
             }
             this.damageThresh = -1f;

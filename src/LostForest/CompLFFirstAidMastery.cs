@@ -106,12 +106,12 @@ namespace LostForest
 					// Ticks left until the cooldown ends, as a negative number; for example,
 					// aiding at tick 1000 with 1800 cooldown gives -1700 at tick 1100, shown as
 					// 28.3 seconds.
-					var num = Find.TickManager.TicksGame - LastAidTick - coolDownTicks;
-					if (num < 0)
+					var ticksPastCoolDown = Find.TickManager.TicksGame - LastAidTick - coolDownTicks;
+					if (ticksPastCoolDown < 0)
 					{
 						command_Target.disabled = true;
-						float num2 = -num / 60f;
-						command_Target.disabledReason = "txt_SkillNeedCoolDown".Translate(num2.ToString("F1"));
+						float secondsLeft = -ticksPastCoolDown / 60f;
+						command_Target.disabledReason = "txt_SkillNeedCoolDown".Translate(secondsLeft.ToString("F1"));
 					}
 					command_Target.action = delegate (Thing target)
 					{
@@ -119,9 +119,9 @@ namespace LostForest
 						{
 							Pawn pawn = x as Pawn;
 							CompLFFirstAidMastery comp2 = pawn?.GetComp<CompLFFirstAidMastery>();
-							// num is captured from the moment the gizmo was built, not
+							// ticksPastCoolDown is captured from the moment the gizmo was built, not
 							// recalculated for each selected pawn.
-							return pawn != null && comp2 != null && !(num < 0);
+							return pawn != null && comp2 != null && !(ticksPastCoolDown < 0);
 						}).Cast<Pawn>();
 						foreach (Pawn item in enumerable)
 						{

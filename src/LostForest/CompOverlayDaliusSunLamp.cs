@@ -123,11 +123,11 @@ namespace LostForest
             }
 
             int ticks = Find.TickManager.TicksGame;
-            int num = ticks / TicksPerFrameChange;
+            int frameCounter = ticks / TicksPerFrameChange;
 
             // A frame changes every 15 ticks. With 4 subgraphics, tick 100 gives 100/15 = 6 and 6
             // % 4 = 2, so frame 2 is shown.
-            int index = num % this.subGraphics.Length;
+            int index = frameCounter % this.subGraphics.Length;
             // The guard catches a negative tick count, where C# % yields a negative index, and
             // falls back to frame 0.
             if (index < 0 || index >= this.subGraphics.Length)

@@ -63,7 +63,7 @@ namespace LostForest
 			{
 				Text.Font = GameFont.Medium;
 				Rect rect2 = rect;
-				rect2.height = (float)36;
+				rect2.height = 36f;
 				// Body starts 53 below the top: the 36-high title band plus spacing, so node text
 				// never overlaps the title.
 				rect.yMin = rect.yMin + 53f;

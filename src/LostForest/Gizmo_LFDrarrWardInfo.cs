@@ -55,16 +55,16 @@ namespace LostForest
                 rect3.yMin = overRect.height / 2f;
                 // The bar's fill fraction assumes a maximum of 100, so 50 HP fills half the bar.
                 // HP above 100 would overfill it.
-                float num = pawnsComp.DrarrWardHP / 100f;
+                float fillPercent = pawnsComp.DrarrWardHP / 100f;
                 // A filled blue bar means the ward is enabled. Grey means it is recharging, at the
                 // same fill level.
                 if (pawnsComp.WardEnabled)
                 {
-                    Widgets.FillableBar(rect3, num, FullShieldBarTex, EmptyShieldBarTex, doBorder: false);
+                    Widgets.FillableBar(rect3, fillPercent, FullShieldBarTex, EmptyShieldBarTex, doBorder: false);
                 }
                 else
                 {
-                    Widgets.FillableBar(rect3, num, RechargeShieldBarTex, EmptyShieldBarTex, doBorder: false);
+                    Widgets.FillableBar(rect3, fillPercent, RechargeShieldBarTex, EmptyShieldBarTex, doBorder: false);
                 }
 
                 Text.Font = GameFont.Small;

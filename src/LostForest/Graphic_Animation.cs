@@ -42,8 +42,8 @@ namespace LostForest
             // Worked frame: tick 100 gives 100 / 15 = 6, and 6 % 4 = 2, so the third of four
             // subgraphics is shown.
             int curTick = Find.TickManager.TicksGame;
-            int num = curTick / TicksPerFrameChange;
-            int animationframe = num % subGraphics.Length;
+            int frameCounter = curTick / TicksPerFrameChange;
+            int animationframe = frameCounter % subGraphics.Length;
             // Only a negative tick count could give a negative remainder here; it is logged once
             // and replaced by the first frame.
             if (animationframe < 0 || animationframe >= subGraphics.Length)
@@ -93,8 +93,8 @@ namespace LostForest
             }
 
             int curTick = Find.TickManager.TicksGame;
-            int num = curTick / TicksPerFrameChange;
-            int animationframe = num % subGraphics.Length;
+            int frameCounter = curTick / TicksPerFrameChange;
+            int animationframe = frameCounter % subGraphics.Length;
             if (animationframe < 0 || animationframe >= subGraphics.Length)
             {
                 Log.ErrorOnce("Animation drawing out of range: " + animationframe, 7453436);
@@ -143,8 +143,8 @@ namespace LostForest
 
            
             int curTick = Find.TickManager.TicksGame;
-            int num = curTick / TicksPerFrameChange;
-            int animationframe = num % subGraphics.Length;
+            int frameCounter = curTick / TicksPerFrameChange;
+            int animationframe = frameCounter % subGraphics.Length;
             if (animationframe < 0 || animationframe >= subGraphics.Length)
             {
                 Log.ErrorOnce("Animation drawing out of range: " + animationframe, 7453436);

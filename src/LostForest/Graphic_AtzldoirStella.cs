@@ -37,18 +37,18 @@ namespace LostForest
                 return;
             }
             int ticksGame = Find.TickManager.TicksGame;
-            int num5 = ticksGame / TicksPerFrameChange;
+            int frameCounter = ticksGame / TicksPerFrameChange;
             // Example at TicksGame 1000: 1000/8 is 125, and 125 % 8 gives frame 5.
-            int num6 = num5 % 8;
+            int frame = frameCounter % 8;
 
             // If the collection has fewer than 8 frames, the high indices fall back to frame 0 and
             // the error is logged only once.
-            if (num6 < 0 || num6 >= subGraphics.Length)
+            if (frame < 0 || frame >= subGraphics.Length)
             {
-                Log.ErrorOnce("Animation drawing out of range: " + num6, 7453436);
-                num6 = 0;
+                Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+                frame = 0;
             }
-            Graphic graphic = subGraphics[num6];
+            Graphic graphic = subGraphics[frame];
             Vector2 drawSize = thingDef.graphicData.drawSize;
             // The plane lies in the x-z plane, so its y scale stays 1 and drawSize.y scales z.
             Vector3 rSize = new Vector3(drawSize.x, 1f, drawSize.y);
@@ -88,20 +88,20 @@ namespace LostForest
                 return;
             }
             int ticksGame = Find.TickManager.TicksGame;
-            int num5 = ticksGame / TicksPerFrameChange;
+            int frameCounter = ticksGame / TicksPerFrameChange;
             // Example: at tick 1000, 125 % 16 is 13, giving frame 5. At tick 40, 5 % 16 is 5,
             // giving -3, which the guard below turns into frame 0.
-            int num6 = num5 % 16 - 8;
+            int frame = frameCounter % 16 - 8;
 
             // This range check also catches the negative values produced in the first half of the
             // cycle.
-            if (num6 < 0 || num6 >= subGraphics.Length)
+            if (frame < 0 || frame >= subGraphics.Length)
             {
-                Log.ErrorOnce("Animation drawing out of range: " + num6, 7453436);
-                num6 = 0;
+                Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+                frame = 0;
             }
 
-            Graphic graphic = subGraphics[num6];
+            Graphic graphic = subGraphics[frame];
             Vector2 drawSize = thingDef.graphicData.drawSize;
             Vector3 rSize = new Vector3(drawSize.x, 1f, drawSize.y);
             Matrix4x4 matrix;
@@ -159,16 +159,16 @@ namespace LostForest
                 return;
             }
             int ticksGame = Find.TickManager.TicksGame;
-            int num5 = ticksGame / TicksPerFrameChange;
-            int num6 = num5 % 8;
+            int frameCounter = ticksGame / TicksPerFrameChange;
+            int frame = frameCounter % 8;
 
-            if (num6 < 0 || num6 >= subGraphics.Length)
+            if (frame < 0 || frame >= subGraphics.Length)
             {
-                Log.ErrorOnce("Animation drawing out of range: " + num6, 7453436);
-                num6 = 0;
+                Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+                frame = 0;
             }
 
-            Graphic graphic = subGraphics[num6];
+            Graphic graphic = subGraphics[frame];
             Vector2 drawSize = thingDef.graphicData.drawSize;
             Vector3 rSize = new Vector3(drawSize.x, 1f, drawSize.y);
             Matrix4x4 matrix;
@@ -230,18 +230,18 @@ namespace LostForest
             }
             int ticksGame = Find.TickManager.TicksGame;
 
-            int num5 = ticksGame / TicksPerFrameChange;
+            int frameCounter = ticksGame / TicksPerFrameChange;
             // This uses the same second-half frame formula as StellaB, so the glow stays in step
             // with it.
-            int num6 = num5 % 16 - 8;
+            int frame = frameCounter % 16 - 8;
 
-            if (num6 < 0 || num6 >= subGraphics.Length)
+            if (frame < 0 || frame >= subGraphics.Length)
             {
-                Log.ErrorOnce("Animation drawing out of range: " + num6, 7453436);
-                num6 = 0;
+                Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+                frame = 0;
             }
 
-            Graphic graphic = subGraphics[num6];
+            Graphic graphic = subGraphics[frame];
             Vector2 drawSize = thingDef.graphicData.drawSize;
             Vector3 rSize = new Vector3(drawSize.x, 1f, drawSize.y);
             Matrix4x4 matrix;
@@ -292,9 +292,9 @@ namespace LostForest
             Material matSingle = this.MatSingle;
             // Example at tick 1000: 1000 % 128 is 104, and 104/256 + 0.5 gives alpha 0.90625. The
             // alpha rises from 0.5 toward 1 and drops back every 128 ticks.
-            int num5 = Find.TickManager.TicksGame % 128;
+            int cycleTick = Find.TickManager.TicksGame % 128;
 
-            Alpha = ((float)num5) / 256f;
+            Alpha = cycleTick / 256f;
             Alpha += 0.5f;
             Color temp_c = matSingle.color;
             // The computed alpha replaces the material's alpha rather than scaling it.

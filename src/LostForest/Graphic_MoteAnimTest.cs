@@ -61,18 +61,18 @@ namespace LostForest
                 return;
             }
             int ticksGame = Find.TickManager.TicksGame;
-            int num5 = ticksGame / TicksPerFrameChange;
+            int frameCounter = ticksGame / TicksPerFrameChange;
             // Unlike the lamp graphics, this cycles through every frame. Example with 4 frames at
             // tick 1000: 1000/15 is 66, and 66 % 4 gives frame 2.
-            int num6 = num5 % subGraphics.Length;
+            int frame = frameCounter % subGraphics.Length;
 
-            if (num6 < 0 || num6 >= subGraphics.Length)
+            if (frame < 0 || frame >= subGraphics.Length)
             {
-                Log.ErrorOnce("Animation drawing out of range: " + num6, 7453436);
-                num6 = 0;
+                Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+                frame = 0;
             }
 
-            Graphic graphic = subGraphics[num6];
+            Graphic graphic = subGraphics[frame];
             Color color = Color * mote.instanceColor;
             color.a *= alpha;
 

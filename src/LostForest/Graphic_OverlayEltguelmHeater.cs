@@ -31,21 +31,21 @@ namespace LostForest
 			}
 			CompNonPowerTempControl compNonPowerTempControl = thing.TryGetComp<CompNonPowerTempControl>();
 			// No comp, or an idle device, keeps the overlay still.
-			bool flag = compNonPowerTempControl != null && compNonPowerTempControl.operatingAtHighPower;
+			bool animate = compNonPowerTempControl != null && compNonPowerTempControl.operatingAtHighPower;
 			Graphic graphic;
-			if (flag)
+			if (animate)
 			{
 
-				int num = Find.TickManager.TicksGame;
+				int ticksGame = Find.TickManager.TicksGame;
 				// Tick 60 gives 60 / 8 = 7, and with 3 subgraphics 7 % 3 = 1, the second frame.
-				int num2 = num / 8; 
-				int num3 = num2 % subGraphics.Length;
-				if (num3 < 0 || num3 >= subGraphics.Length)
+				int frameCounter = ticksGame / TicksPerFrameChange;
+				int frame = frameCounter % subGraphics.Length;
+				if (frame < 0 || frame >= subGraphics.Length)
 				{
-					Log.ErrorOnce("Animation drawing out of range: " + num3, 7453436);
-					num3 = 0;
+					Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+					frame = 0;
 				}
-				graphic = subGraphics[num3];
+				graphic = subGraphics[frame];
 
 			}
 			else

@@ -31,22 +31,21 @@ namespace LostForest
 			}
 			CompNonPowerTempControl compNonPowerTempControl = thing.TryGetComp<CompNonPowerTempControl>(); //查询是否达到工作条件
 			// A thing without the comp, or one that is idle, falls back to the static frame.
-			bool flag = compNonPowerTempControl != null && compNonPowerTempControl.operatingAtHighPower;
+			bool animate = compNonPowerTempControl != null && compNonPowerTempControl.operatingAtHighPower;
 			Graphic graphic;
-			if (flag) //如果条件满足则播放动画
+			if (animate) //如果条件满足则播放动画
 			{
 
-				int num = Find.TickManager.TicksGame;
-				// The divisor is the literal 8: tick 1000 gives 125, and with 6 subgraphics 125 %
-				// 6 = 5, the last frame.
-				int num2 = num / 8;
-				int num3 = num2 % subGraphics.Length;
-				if (num3 < 0 || num3 >= subGraphics.Length)
+				int ticksGame = Find.TickManager.TicksGame;
+				// Tick 1000 gives 125, and with 6 subgraphics 125 % 6 = 5, the last frame.
+				int frameCounter = ticksGame / TicksPerFrameChange;
+				int frame = frameCounter % subGraphics.Length;
+				if (frame < 0 || frame >= subGraphics.Length)
 				{
-					Log.ErrorOnce("Animation drawing out of range: " + num3, 7453436);
-					num3 = 0;
+					Log.ErrorOnce("Animation drawing out of range: " + frame, 7453436);
+					frame = 0;
 				}
-				graphic = subGraphics[num3];
+				graphic = subGraphics[frame];
 
 			}
 			else //否则显示静态图片

@@ -96,12 +96,12 @@ namespace LostForest
             {
                 return "WatchingAuroraAtSpring".Translate();
             }
-            float num = GenCelestial.CurCelestialSunGlow(base.Map);
-            if (num < 0.1f)
+            float sunGlow = GenCelestial.CurCelestialSunGlow(base.Map);
+            if (sunGlow < 0.1f)
             {
                 return "StargazingAtSpring".Translate();
             }
-            if (num >= 0.65f)
+            if (sunGlow >= 0.65f)
             {
                 return "CloudWatchingAtSpring".Translate();
             }

@@ -87,15 +87,15 @@ namespace LostForest
 				return "WatchingAuroraAtHotSpring".Translate();
 			}
 
-			float num = GenCelestial.CurCelestialSunGlow(this.Map);
+			float sunGlow = GenCelestial.CurCelestialSunGlow(this.Map);
 			// Sun glow below 0.1 counts as night, 0.65 or more as day, and anything between is
 			// sunrise before midday and sunset after.
-			if (num < 0.1f)
+			if (sunGlow < 0.1f)
 			{
 				return "StargazingAtHotSpring".Translate();
 			}
 
-			if (num >= 0.65f)
+			if (sunGlow >= 0.65f)
 			{
 				return "CloudWatchingAtHotSpring".Translate();
 			}

@@ -198,17 +198,17 @@ namespace LostForest
             {
                 return;
             }
-            MoteThrown obj = (MoteThrown)ThingMaker.MakeThing(RimWorld.ThingDefOf.Mote_Smoke);
+            MoteThrown mote = (MoteThrown)ThingMaker.MakeThing(RimWorld.ThingDefOf.Mote_Smoke);
             // 随机缩放、旋转和初始速度，形成自然的蒸汽效果
-            obj.Scale = Rand.Range(1.5f, 2.5f) * size;
-            obj.rotationRate = Rand.Range(-30f, 30f);
+            mote.Scale = Rand.Range(1.5f, 2.5f) * size;
+            mote.rotationRate = Rand.Range(-30f, 30f);
             // Subtracting (-0.2, 0, 0.2) moves the puff 0.2 right and 0.2 down from loc.
-            obj.exactPosition = loc - new Vector3(-0.2f, 0f, 0.2f);
+            mote.exactPosition = loc - new Vector3(-0.2f, 0f, 0.2f);
             // The angle is a whole number from -20 to 29, because the integer Rand.Range excludes
             // its maximum, and the speed is 0.3 to 0.5. Each puff therefore drifts slowly in a
             // narrow spread of directions.
-            obj.SetVelocity((float)Rand.Range(-20, 30), Rand.Range(0.3f, 0.5f));
-            GenSpawn.Spawn(obj, loc.ToIntVec3(), map);
+            mote.SetVelocity(Rand.Range(-20, 30), Rand.Range(0.3f, 0.5f));
+            GenSpawn.Spawn(mote, loc.ToIntVec3(), map);
         }
         /// <summary>
         /// 计算给定格子的“水边分数”（8 方向的位掩）。
@@ -227,74 +227,74 @@ namespace LostForest
             if (cell.Impassable(map) == false && !map.terrainGrid.TerrainAt(cell).defName.Contains("Bridge") && map.terrainGrid.TerrainAt(cell) != LFDefOf.LFTerr_HotSpring)
             {
                 // 计算各相邻格坐标
-                IntVec3 intVec = cell + IntVec3.NorthWest;
-                IntVec3 intVec2 = cell + IntVec3.North;
-                IntVec3 intVec3 = cell + IntVec3.NorthEast;
-                IntVec3 intVec4 = cell + IntVec3.West;
-                IntVec3 intVec5 = cell + IntVec3.East;
-                IntVec3 intVec6 = cell + IntVec3.SouthWest;
-                IntVec3 intVec7 = cell + IntVec3.South;
-                IntVec3 intVec8 = cell + IntVec3.SouthEast;
+                IntVec3 northWest = cell + IntVec3.NorthWest;
+                IntVec3 north = cell + IntVec3.North;
+                IntVec3 northEast = cell + IntVec3.NorthEast;
+                IntVec3 west = cell + IntVec3.West;
+                IntVec3 east = cell + IntVec3.East;
+                IntVec3 southWest = cell + IntVec3.SouthWest;
+                IntVec3 south = cell + IntVec3.South;
+                IntVec3 southEast = cell + IntVec3.SouthEast;
                 // 分数位数：位掩变量
-                uint num = 0u;
+                uint score = 0u;
                 // 逐方向检查是否为热泉地形，若是则置位；边界或非热泉地形则保持 0
-                if (intVec.InBounds(map))
+                if (northWest.InBounds(map))
                 {
-                    if (intVec.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec) == LFDefOf.LFTerr_HotSpring)
+                    if (northWest.Impassable(map) == false && map.terrainGrid.TerrainAt(northWest) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 1u;
+                        score |= 1u;
                     }
                 }
-                if (intVec2.InBounds(map))
+                if (north.InBounds(map))
                 {
-                    if (intVec2.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec2) == LFDefOf.LFTerr_HotSpring)
+                    if (north.Impassable(map) == false && map.terrainGrid.TerrainAt(north) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 2u;
+                        score |= 2u;
                     }
                 }
-                if (intVec3.InBounds(map))
+                if (northEast.InBounds(map))
                 {
-                    if (intVec3.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec3) == LFDefOf.LFTerr_HotSpring)
+                    if (northEast.Impassable(map) == false && map.terrainGrid.TerrainAt(northEast) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 4u;
+                        score |= 4u;
                     }
                 }
-                if (intVec4.InBounds(map))
+                if (west.InBounds(map))
                 {
-                    if (intVec4.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec4) == LFDefOf.LFTerr_HotSpring)
+                    if (west.Impassable(map) == false && map.terrainGrid.TerrainAt(west) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 8u;
+                        score |= 8u;
                     }
                 }
-                if (intVec5.InBounds(map))
+                if (east.InBounds(map))
                 {
-                    if (intVec5.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec5) == LFDefOf.LFTerr_HotSpring)
+                    if (east.Impassable(map) == false && map.terrainGrid.TerrainAt(east) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 16u;
+                        score |= 16u;
                     }
                 }
-                if (intVec6.InBounds(map))
+                if (southWest.InBounds(map))
                 {
-                    if (intVec6.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec6) == LFDefOf.LFTerr_HotSpring)
+                    if (southWest.Impassable(map) == false && map.terrainGrid.TerrainAt(southWest) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 32u;
+                        score |= 32u;
                     }
                 }
-                if (intVec7.InBounds(map))
+                if (south.InBounds(map))
                 {
-                    if (intVec7.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec7) == LFDefOf.LFTerr_HotSpring)
+                    if (south.Impassable(map) == false && map.terrainGrid.TerrainAt(south) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 64u;
+                        score |= 64u;
                     }
                 }
-                if (intVec8.InBounds(map))
+                if (southEast.InBounds(map))
                 {
-                    if (intVec8.Impassable(map) == false && map.terrainGrid.TerrainAt(intVec8) == LFDefOf.LFTerr_HotSpring)
+                    if (southEast.Impassable(map) == false && map.terrainGrid.TerrainAt(southEast) == LFDefOf.LFTerr_HotSpring)
                     {
-                        num |= 128u;
+                        score |= 128u;
                     }
                 }
-                return num;
+                return score;
             }
             // 中心格子不满足条件时返回 0
             return 0u;

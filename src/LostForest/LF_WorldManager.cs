@@ -368,16 +368,16 @@ namespace LostForest
 		public static bool JoinLimitIsOver(Pawn pawn)
 		{
 			LF_WorldManager comp = Find.World.GetComponent<LF_WorldManager>();
-			int num;
+			int members;
 			foreach (KeyValuePair<ThingDef, int> pair in comp.JoinLimit)
 			{
 				if (pair.Key == pawn.def)
 				{
-					num = Find.WorldPawns.AllPawnsAlive.Count((Pawn x) => x.def == pair.Key && x.Faction != null && x.Faction.IsPlayer);
+					members = Find.WorldPawns.AllPawnsAlive.Count((Pawn x) => x.def == pair.Key && x.Faction != null && x.Faction.IsPlayer);
 					foreach (Map one in Find.Maps)
 					{
-						num += one.mapPawns.AllPawns.Count((Pawn x) => x.def == pair.Key && x.Faction != null && x.Faction.IsPlayer);
-						if (num >= pair.Value)
+						members += one.mapPawns.AllPawns.Count((Pawn x) => x.def == pair.Key && x.Faction != null && x.Faction.IsPlayer);
+						if (members >= pair.Value)
 						{
 							return true;
 						}
@@ -411,8 +411,8 @@ namespace LostForest
 				{
 					men += one.mapPawns.AllPawns.Count((Pawn x) => x.def == pair.Key);
 				}
-				int num = pair.Value - men;
-				if (num > 0)
+				int missing = pair.Value - men;
+				if (missing > 0)
 				{
 					PawnKindDef spawnKindDef = null;
 					if (pair.Key == LFDefOf.LF_Foxia)
@@ -435,7 +435,7 @@ namespace LostForest
 						table.Clear();
 						return false;
 					}
-					table.Add(spawnKindDef, num);
+					table.Add(spawnKindDef, missing);
 				}
 			}
 			if (!(table.Any()))
@@ -490,11 +490,11 @@ namespace LostForest
 					{
 						men += one.mapPawns.AllPawns.Count((Pawn x) => x.def == pair.Key);
 					}
-					int num = pair.Value - men;
-					if (num > 0)
+					int missing = pair.Value - men;
+					if (missing > 0)
 					{
 						PawnKindDef spawnKindDef = LFPawnKindDefOf.LF_PetiteServantDragon;
-						table.Add(spawnKindDef, num);
+						table.Add(spawnKindDef, missing);
 					}
 				}
 			}
@@ -534,11 +534,11 @@ namespace LostForest
 		{
 			if (Find.World == null)
 				return;
-			int flag = AchieveState;
-			if ((flag & 1) == 1)
+			int state = AchieveState;
+			if ((state & 1) == 1)
 			{
 				if (!AchieveCheck_JoinLimit())
-					AchieveState = flag & 0xFE;
+					AchieveState = state & 0xFE;
 			}
 		}
 
@@ -551,27 +551,27 @@ namespace LostForest
 			if (Find.World != null)
 			{
 				LF_WorldManager comp = Find.World.GetComponent<LF_WorldManager>();
-				bool flag = (comp.AchieveState & 1) == 1 &&
+				bool qualifies = (comp.AchieveState & 1) == 1 &&
 					comp.JoinLimit[LFDefOf.LF_Foxia] == 1 &&
 					comp.JoinLimit[LFDefOf.LF_Lefca] == 1 &&
 					comp.JoinLimit[LFDefOf.LF_Wolvern] == 1 &&
 					comp.JoinLimit[LFDefOf.LF_Glacia] == 1 &&
 					comp.JoinLimit[LFDefOf.LF_Flammelia] == 1;
-				if (!flag)
+				if (!qualifies)
 					return false;
 				foreach (KeyValuePair<ThingDef, int> pair in comp.JoinLimit)
 				{
-					int num = Find.WorldPawns.AllPawnsAlive.Count((Pawn x) =>
+					int members = Find.WorldPawns.AllPawnsAlive.Count((Pawn x) =>
 						x.def == pair.Key &&
 						x.Faction != null && x.Faction.IsPlayer
 					);
 					foreach (Map map in Find.Maps)
 					{
-						num += map.mapPawns.AllPawns.Count((Pawn x) =>
+						members += map.mapPawns.AllPawns.Count((Pawn x) =>
 							x.def == pair.Key &&
 							x.Faction != null && x.Faction.IsPlayer
 						);
-						if (num > pair.Value)
+						if (members > pair.Value)
 						{
 							return false;
 						}

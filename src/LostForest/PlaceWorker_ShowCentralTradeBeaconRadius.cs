@@ -14,8 +14,8 @@ namespace LostForest
 		public override void DrawGhost(ThingDef def, IntVec3 center, Rot4 rot, Color ghostCol, Thing thing = null)
 		{
 			Map currentMap = Find.CurrentMap;
-			float num = 23.9f;//这里硬改也可以，就是比较耗费性能
-			GenDraw.DrawFieldEdges(GenRadial.RadialCellsAround(center, num, true).ToList<IntVec3>());// 画出影响范围
+			float radius = 23.9f;//这里硬改也可以，就是比较耗费性能
+			GenDraw.DrawFieldEdges(GenRadial.RadialCellsAround(center, radius, true).ToList<IntVec3>());// 画出影响范围
 		}
 	}
 }

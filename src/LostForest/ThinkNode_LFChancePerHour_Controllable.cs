@@ -13,15 +13,15 @@ namespace LostForest {
     public class ThinkNode_LFChancePerHour_Controllable : ThinkNode_Priority {
         private int GetLastTryTick(Pawn pawn) {
             int result;
-            if (pawn.mindState.thinkData.TryGetValue(UniqueSaveKey, out int num)) {
-                result = num;
+            if (pawn.mindState.thinkData.TryGetValue(UniqueSaveKey, out int lastTryTick)) {
+                result = lastTryTick;
             } else {
                 result = -99999;
             }
             return result;
         }
-        private void SetLastTryTick(Pawn pawn, int val) {
-            pawn.mindState.thinkData[UniqueSaveKey] = val;
+        private void SetLastTryTick(Pawn pawn, int tick) {
+            pawn.mindState.thinkData[UniqueSaveKey] = tick;
         }
         public override ThinkResult TryIssueJobPackage(Pawn pawn, JobIssueParams jobParams) {
             // Example: with mtbDays 0.5, MtbHours is 12, and the node waits 30000 ticks after the
@@ -30,18 +30,18 @@ namespace LostForest {
                 return ThinkResult.NoJob;
             }
             SetLastTryTick(pawn, Find.TickManager.TicksGame);
-            float single = MtbHours(pawn);
-            if (single <= 0f) {
+            float mtb = MtbHours(pawn);
+            if (mtb <= 0f) {
                 return ThinkResult.NoJob;
             }
             Rand.PushState();
-            int num = Gen.HashCombineInt(UniqueSaveKey, 26504059);
-            Rand.Seed = Rand.RandSeedForHour(pawn, num);
+            int salt = Gen.HashCombineInt(UniqueSaveKey, 26504059);
+            Rand.Seed = Rand.RandSeedForHour(pawn, salt);
             // The mean time is mtb times 2500 ticks, and it is checked over one 2500-tick span.
             // For 12 hours, the chance is about 1 in 12.
-            bool flag = Rand.MTBEventOccurs(single, 2500f, 2500f);
+            bool occurs = Rand.MTBEventOccurs(mtb, 2500f, 2500f);
             Rand.PopState();
-            if (flag) {
+            if (occurs) {
                 return base.TryIssueJobPackage(pawn, jobParams);
             }
             return ThinkResult.NoJob;
