@@ -30,8 +30,7 @@ namespace LF_HarmonyPatche
 				// Anchors just before the sequence that copies local 1 into local 3 and then
 				// divides local 1. The bonus is therefore added before both the copy and the
 				// division.
-				bool flag = list[i].opcode == OpCodes.Ldloc_1 && list[i + 1].opcode == OpCodes.Stloc_3 && list[i + 2].opcode == OpCodes.Ldloc_1 && list[i + 3].opcode == OpCodes.Ldc_R4 && list[i + 4].opcode == OpCodes.Div && list[i + 5].opcode == OpCodes.Stloc_1 && list[i + 6].opcode == OpCodes.Ldarg_3;
-				if (flag)
+				if (list[i].opcode == OpCodes.Ldloc_1 && list[i + 1].opcode == OpCodes.Stloc_3 && list[i + 2].opcode == OpCodes.Ldloc_1 && list[i + 3].opcode == OpCodes.Ldc_R4 && list[i + 4].opcode == OpCodes.Div && list[i + 5].opcode == OpCodes.Stloc_1 && list[i + 6].opcode == OpCodes.Ldarg_3)
 				{
 					insertIndex = i;
 					break;

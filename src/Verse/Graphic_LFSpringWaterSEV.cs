@@ -32,16 +32,16 @@ public class Graphic_LFSpringWaterSEV : Graphic_Collection
         var ticksGame = Find.TickManager.TicksGame;
         // The frame changes every 16 ticks. For example, tick 100 gives 6, and with 4 frames that
         // is frame 2.
-        var num = ticksGame / 16;
-        var num2 = num % subGraphics.Length;
-        if (num2 < 0 || num2 >= subGraphics.Length)
+        var frameCounter = ticksGame / TicksPerFrameChange;
+        var frame = frameCounter % subGraphics.Length;
+        if (frame < 0 || frame >= subGraphics.Length)
         {
             Log.ErrorOnce(
-                $"Animation drawing out of range: {num2}", 7453436);
-            num2 = 0;
+                $"Animation drawing out of range: {frame}", 7453436);
+            frame = 0;
         }
 
-        var graphic = subGraphics[num2];
+        var graphic = subGraphics[frame];
         var one = new Vector3(1f, 1f, 1f);
         Matrix4x4 matrix;
         matrix = default;
