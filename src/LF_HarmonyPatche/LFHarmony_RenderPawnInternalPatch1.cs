@@ -33,7 +33,7 @@ namespace LF_HarmonyPatche
 
                 // The layer is clamped to at least 15, so the pawn never draws below that layer
                 // even if the bath's own layer is lower.
-                var Layer = (AltitudeLayer)(byte)Mathf.Max((int)tempSitting.def.altitudeLayer, 15);
+                var Layer = (AltitudeLayer)Mathf.Max((int)tempSitting.def.altitudeLayer, 15);
                 var v3 = pawn.Position.ToVector3ShiftedWithAltitude(Layer);
                 var v2 = v3;
                 v2.y += 0.027f;

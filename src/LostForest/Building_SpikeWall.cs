@@ -102,7 +102,7 @@ namespace LostForest
                 return 0;
             }
 
-            return 400;
+            return KnowerPathFindCost;
         }
 
         public override ushort PathWalkCostFor(Pawn p)
@@ -112,7 +112,7 @@ namespace LostForest
                 return 0;
             }
 
-            return 40;
+            return KnowerPathWalkCost;
         }
 
         public override void SpawnSetup(Map map, bool respawningAfterLoad)

@@ -57,14 +57,14 @@ namespace LostForest
         {
             base.PostSpawnSetup(respawningAfterLoad);
             Pawn pawn = parent as Pawn;
-            if (Props.Mult != 1f && Props.Mult >= 0.1f && Props.Mult <= 2f)
+            if (Props.Mult != 1f && Props.Mult >= MultMin && Props.Mult <= MultMax)
             {
-                Mult = Mathf.Clamp(Props.Mult, 0.1f, 2f);
+                Mult = Mathf.Clamp(Props.Mult, MultMin, MultMax);
             }
             // Any positive Lim is clamped to [0.1, 99999]. Zero or negative keeps -1.
             if (Props.Lim > 0f)
             {
-                Lim = Mathf.Clamp(Props.Lim, 0.1f, 99999f);
+                Lim = Mathf.Clamp(Props.Lim, LimMin, LimMax);
             }
         }
     }

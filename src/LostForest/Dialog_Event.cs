@@ -30,7 +30,7 @@ namespace LostForest
 			{
 				// Before the delay passes, the dialog is drawn but not yet interactive; without
 				// the delay, makeInteractiveAtTime stays 0 and this is always true.
-				return (double)Time.realtimeSinceStartup >= (double)this.makeInteractiveAtTime;
+				return Time.realtimeSinceStartup >= this.makeInteractiveAtTime;
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace LostForest
 			this.closeOnAccept = false;
 			this.closeOnCancel = false;
 			if (delayInteractivity)
-				this.makeInteractiveAtTime = Time.realtimeSinceStartup + 0.5f;
+				this.makeInteractiveAtTime = Time.realtimeSinceStartup + InteractivityDelay;
 			this.soundAppear = SoundDefOf.CommsWindow_Open;
 			this.soundClose = SoundDefOf.CommsWindow_Close;
 			if (radioMode)
@@ -63,7 +63,7 @@ namespace LostForest
 			{
 				Text.Font = GameFont.Medium;
 				Rect rect2 = rect;
-				rect2.height = 36f;
+				rect2.height = TitleHeight;
 				// Body starts 53 below the top: the 36-high title band plus spacing, so node text
 				// never overlaps the title.
 				rect.yMin = rect.yMin + 53f;
