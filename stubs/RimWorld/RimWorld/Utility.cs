@@ -59,12 +59,12 @@ namespace RimWorld
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static float Capacity(Pawn p, StringBuilder explanation = null)
 		{
-			float num = p.BodySize * 35f;
+			float capacity = p.BodySize * 35f;
 			if (explanation != null)
 			{
-				explanation.Append("  - " + p.LabelShortCap + ": " + num.ToString("F1") + " kg");
+				explanation.Append("  - " + p.LabelShortCap + ": " + capacity.ToString("F1") + " kg");
 			}
-			return num;
+			return capacity;
 		}
 	}
 
@@ -76,17 +76,17 @@ namespace RimWorld
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static float GetForagedFoodCountPerInterval(List<Pawn> pawns, BiomeDef biome, Faction faction, StringBuilder explanation = null)
 		{
-			float num = biome.forageability;
-			float num2 = pawns.Sum(p => p.Downed ? 0f : p.BodySize) * num;
-			bool flag = num2 > 0f;
-			float num3 = num2;
-			num2 /= 8f;
-			if (explanation != null && flag)
+			float forageability = biome.forageability;
+			float foodCount = pawns.Sum(p => p.Downed ? 0f : p.BodySize) * forageability;
+			bool anyForage = foodCount > 0f;
+			float foodPerDay = foodCount;
+			foodCount /= 8f;
+			if (explanation != null && anyForage)
 			{
 				explanation.AppendLine();
-				explanation.Append("ForagedFoodPerDay".Translate(num3.ToString("0.##")));
+				explanation.Append("ForagedFoodPerDay".Translate(foodPerDay.ToString("0.##")));
 			}
-			return num2;
+			return foodCount;
 		}
 	}
 
